@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using theGame;
 using System.Linq;
-using Utils;
 using Utility = theGame.Utility;
 using SFX;
 

@@ -3,7 +3,6 @@ using Gui;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Utils;
 using theGame;
 using CmdNet;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using theGame;
 using UnityEngine;
 using UnityEngine.UI;
-using Utils;
 using Utility = theGame.Utility;
 using SFX;
 

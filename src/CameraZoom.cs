@@ -1,4 +1,3 @@
-using DevelopAid;
 using theGame;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DevelopAid;
 using UnityEngine;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using CmdNet;
-using jxLib;
 using SFX;
 using theGame;
 using UnityEngine;

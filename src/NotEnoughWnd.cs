@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CmdNet;
-using jxLib;
-using protocol;
 using theGame;
 using UnityEngine;
 using UnityEngine.Events;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CmdNet;
-using jxLib;
 using theGame;
 using UnityEngine;
 using UnityEngine.UI;

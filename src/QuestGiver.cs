@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.Remoting.Contexts;
-using MapObjModels;
 using Quests;
 using theGame;
 using UnityEngine;

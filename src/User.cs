@@ -6,7 +6,6 @@ using Combat;
 using Core.Match3;
 using Core.Match3.Auttoactions;
 using Core.Match3.MedalCollecting;
-using protocol;
 using ManagerTasks;
 
 using Quests;

@@ -1,4 +1,3 @@
-using MapObjModels;
 using theGame;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using cmd;
-using MapObjModels;
 using theGame;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using CmdNet;
 using Combat;
-using ReadWriteCsv;
 using UnityEngine;
 using UnityEngine.Events;
 using utils;

@@ -1,13 +1,7 @@
 using CmdNet;
-using Core;
 using JetBrains.Annotations;
-using theGame.Attack;
-using theGame.Building;
-using theGame.Events;
-using theGame.Level;
 using UnityEngine;
 using UnityEngine.Events;
-using HealthSystem = theGame.Level.HealthSystem;
 
 namespace theGame
 {

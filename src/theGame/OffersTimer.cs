@@ -1,5 +1,4 @@
 using CmdNet;
-using Core;
 using UnityEngine;
 
 namespace theGame

@@ -1,6 +1,4 @@
-using Assets.Scripts;
 using CmdNet;
-using Core;
 using UnityEngine;
 
 namespace theGame

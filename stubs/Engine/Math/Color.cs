@@ -1,0 +1,153 @@
+// Stand-in for the Unity engine: Color, an RGBA colour with float channels in [0, 1].
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    /// <summary>A mutable colour with float channels, normally in [0, 1].</summary>
+    public struct Color : IEquatable<Color>
+    {
+        public float r;
+        public float g;
+        public float b;
+        public float a;
+
+        public Color(float r, float g, float b, float a)
+        {
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            this.a = a;
+        }
+
+        /// <summary>An opaque colour.</summary>
+        public Color(float r, float g, float b)
+        {
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            a = 1f;
+        }
+
+        public static Color white
+        {
+            get { return new Color(1f, 1f, 1f, 1f); }
+        }
+
+        public static Color black
+        {
+            get { return new Color(0f, 0f, 0f, 1f); }
+        }
+
+        public static Color clear
+        {
+            get { return new Color(0f, 0f, 0f, 0f); }
+        }
+
+        public static Color red
+        {
+            get { return new Color(1f, 0f, 0f, 1f); }
+        }
+
+        public static Color green
+        {
+            get { return new Color(0f, 1f, 0f, 1f); }
+        }
+
+        public static Color blue
+        {
+            get { return new Color(0f, 0f, 1f, 1f); }
+        }
+
+        public static Color yellow
+        {
+            get { return new Color(1f, 0.92f, 0.016f, 1f); }
+        }
+
+        public static Color cyan
+        {
+            get { return new Color(0f, 1f, 1f, 1f); }
+        }
+
+        public static Color magenta
+        {
+            get { return new Color(1f, 0f, 1f, 1f); }
+        }
+
+        public static Color gray
+        {
+            get { return new Color(0.5f, 0.5f, 0.5f, 1f); }
+        }
+
+        public static Color grey
+        {
+            get { return gray; }
+        }
+
+        public static Color operator +(Color x, Color y)
+        {
+            return new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
+        }
+
+        public static Color operator -(Color x, Color y)
+        {
+            return new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
+        }
+
+        /// <summary>Channel-wise product.</summary>
+        public static Color operator *(Color x, Color y)
+        {
+            return new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
+        }
+
+        public static Color operator *(Color x, float d)
+        {
+            return new Color(x.r * d, x.g * d, x.b * d, x.a * d);
+        }
+
+        public static Color operator *(float d, Color x)
+        {
+            return new Color(x.r * d, x.g * d, x.b * d, x.a * d);
+        }
+
+        public static Color operator /(Color x, float d)
+        {
+            return new Color(x.r / d, x.g / d, x.b / d, x.a / d);
+        }
+
+        /// <summary>True when the channels are nearly equal.</summary>
+        public static bool operator ==(Color x, Color y)
+        {
+            float dr = x.r - y.r;
+            float dg = x.g - y.g;
+            float db = x.b - y.b;
+            float da = x.a - y.a;
+            return dr * dr + dg * dg + db * db + da * da < 1e-10f;
+        }
+
+        public static bool operator !=(Color x, Color y)
+        {
+            return !(x == y);
+        }
+
+        public bool Equals(Color other)
+        {
+            return r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a);
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is Color && Equals((Color)other);
+        }
+
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(r, g, b, a);
+        }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
+        }
+    }
+}
