@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using theGame;
 using System.Linq;
-using Utility = theGame.Utility;
 using SFX;
 
 /// <summary>
@@ -29,7 +28,7 @@ class AchievsWnd : GuiScreen
 
     public override void OnHide()
     {
-        SoundManager.PlayBackgroundMusic(0);
+        SoundManager.PlayBackgroundMusic(0, true);
         base.OnHide();
     }
 
@@ -55,10 +54,10 @@ class AchievsWnd : GuiScreen
     {
         base.OnShow();
         // Shrinks the pool to zero first so SelectTab rebuilds rows from current data.
-        Utils.Helper.ResizePool(this._pool, this._sample, 0, this.OnCreateItem);
+        Helper.ResizePool(this._pool, this._sample, 0, this.OnCreateItem);
         this.SelectTab(0);
         this.UpdateAchievCounters();
-        Singleton<SoundManager>.instance.PlayMusic(2);
+        Singleton<SoundManager>.instance.PlayMusic(2, true);
     }
 
     private void Update()

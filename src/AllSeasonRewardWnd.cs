@@ -1,4 +1,3 @@
-using Effects;
 using Gui;
 using UnityEngine;
 using UnityEngine.Events;

@@ -43,7 +43,7 @@ public class AnimalView : FarmSelectable
         {
             DataStorage.User.IncAchiev(AchievType.Harvest, _curWork.Model);
             DataStorage.User.IncAchiev(AchievType.NonStopHarvest, _curWork.Model);
-            DataStorage.User.GainReward(_curWork.Model.Id);
+            DataStorage.User.GainReward(_curWork.Model.Id, 1);
             // The record is removed and saved before clearing _curWork so a restart cannot gather
             // twice.
             DataStorage.User.Crafts.Remove(_curWork);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using theGame;
 using UnityEngine;
 using UnityEngine.UI;
-using Utility = theGame.Utility;
 using SFX;
 
 /// <summary>
@@ -275,7 +274,7 @@ class BankWnd : GuiScreen
         if (btn.StartsWith("btn_tab"))
         {
             // Tab buttons are mapped to BankCategory by the number in the button name.
-            this.SetCategory((BankCategory)Utils.Helper.Parse(btn, -1));
+            this.SetCategory((BankCategory)Helper.Parse(btn, -1));
         }
         else
         {
@@ -384,7 +383,7 @@ class BankWnd : GuiScreen
         {
             // Donation bonus applies once per item, only while its timer from DonatsTimers is
             // still running.
-            long leftTime = item.donat.Duration - (Utils.Helper.TimeStamp - DataStorage.User.DonatsTimers[item.index]);
+            long leftTime = item.donat.Duration - (Helper.TimeStamp - DataStorage.User.DonatsTimers[item.index]);
             if (leftTime > 0 && DataStorage.User.UsedDonats[item.index] == false)
             {
                 multiplier = item.donat.Multiplier;

@@ -22,7 +22,7 @@ class BoostShop : GuiScreen
         string analyticBoostInfo = boost.Count + ":" + boost.Res.Id;
         // ShowForPrice returns true when the player lacks diamonds; the purchase then goes ahead
         // only on false.
-        if (!NotEnoughWnd.ShowForPrice(cost))
+        if (!NotEnoughWnd.ShowForPrice(cost, () => OnBuyBoost(boost)))
         {
             DataStorage.User.GainReward(boost.Res.Id, boost.Count);
             DataStorage.User.PayRes(cost);

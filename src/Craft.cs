@@ -26,7 +26,7 @@ internal class Craft : FarmSelectable
                 x.Avatar == View.Avatar.Id && x.Timer > Helper.TimeStamp);
             if (_curWork == null)
             {
-                View.PlayAnim("idle");
+                View.PlayAnim("idle", true);
                 View.PlayFx("work", false);
             }
         }
@@ -41,12 +41,12 @@ internal class Craft : FarmSelectable
             x.Avatar == View.Avatar.Id && x.Timer > Helper.TimeStamp);
         if (_curWork != null)
         {
-            View.PlayAnim("work");
+            View.PlayAnim("work", true);
             View.PlayFx("work", true);
         }
         else
         {
-            View.PlayAnim("idle");
+            View.PlayAnim("idle", true);
             View.PlayFx("work", false);
         }
     }

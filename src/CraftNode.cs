@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ClickerWorld.Analitics;
-using DataStorage;
 using Gui;
-using Inventory;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -103,7 +100,7 @@ internal class CraftNode : ExtMonoBeh
             long time = startTime - Helper.TimeStamp;
             // The cost is zero in tutorial mode, so the speed-up always succeeds there.
             var cost = _isTutorial ? 0 : DataStorage.Constants.TimerCost.GetVal((int)time);
-            var res = User.GetRes("diamond");
+            var res = DataStorage.User.GetRes("diamond");
             if (res.Val >= cost)
             {
                 foreach (var craft in _crafts)
@@ -111,8 +108,8 @@ internal class CraftNode : ExtMonoBeh
                     craft.Timer -= time;
                 }
 
-                User.PayRes("diamond", cost);
-                User.SaveGame();
+                DataStorage.User.PayRes("diamond", cost);
+                DataStorage.User.SaveGame();
                 Refresh();
                 theGame.TimeSendAnalytic.Send(AnaliticsCategory.farm, CmdNet.AnaliticModelSpeedUpCraft.Get(startTime, cost, _curSlot.Craft.Model.Id));
             }
@@ -201,7 +198,7 @@ internal class CraftNode : ExtMonoBeh
             _sample0.Visible = true;
             for (var i = 0; i < 4; i++)
             {
-                OnCreateSlot(_sample0.Clone());
+                OnCreateSlot(_sample0.Clone<CraftItem>());
             }
 
             _sample0.Visible = false;
@@ -221,7 +218,7 @@ internal class CraftNode : ExtMonoBeh
                 _sample1.Visible = true;
                 for (var i = 0; i < 4; i++)
                 {
-                    OnCreateSlot(_sample1.Clone());
+                    OnCreateSlot(_sample1.Clone<CraftItem>());
                 }
 
                 _sample1.Visible = false;
@@ -249,7 +246,7 @@ internal class CraftNode : ExtMonoBeh
                 // Only the first recipe above the player's level shows a lock; every recipe after
                 // it is hidden. Example: levels 1, 3, 5, 7 at player level 4 show two open, one
                 // locked and one hidden.
-                if (item.Required.NeedLevel > User.Level && !szOnLock)
+                if (item.Required.NeedLevel > DataStorage.User.Level && !szOnLock)
                 {
                     _craftItems[i].ShowLock();
                     szOnLock = true;
@@ -267,7 +264,7 @@ internal class CraftNode : ExtMonoBeh
 
         // Finished jobs (timer already passed) are moved to the end of the list, so running and
         // queued jobs fill the first slots.
-        _crafts = User.Crafts.Where(x => x.Avatar == _avatar.Id).ToList();
+        _crafts = DataStorage.User.Crafts.Where(x => x.Avatar == _avatar.Id).ToList();
         var luk = _crafts.FindAll(g => g.Timer <= Helper.TimeStamp);
         _crafts.RemoveAll(g => g.Timer <= Helper.TimeStamp);
         _crafts.AddRange(luk);
@@ -308,9 +305,9 @@ internal class CraftNode : ExtMonoBeh
                 if (!StorageOverflowWnd.ShowForRes(item.Craft.Model))
                 {
                     theGame.TimeSendAnalytic.Send(AnaliticsCategory.farm, CmdNet.AnaliticModelCompleteCraft.Get(item.Craft.Model.Id));
-                    User.GainReward(item.Craft.Model.Id, 1);
-                    User.Crafts.Remove(item.Craft);
-                    User.SaveGame();
+                    DataStorage.User.GainReward(item.Craft.Model.Id, 1);
+                    DataStorage.User.Crafts.Remove(item.Craft);
+                    DataStorage.User.SaveGame();
                     // Called before Refresh so the slot still holds the craft whose icon flies to
                     // storage.
                     SendObjectFly(item);
@@ -353,7 +350,7 @@ internal class CraftNode : ExtMonoBeh
         // Nine is the pool size, so no slot is sold beyond it.
         if (_avatar.Slots < 9)
         {
-            var res = User.GetRes(price.Id);
+            var res = DataStorage.User.GetRes(price.Id);
             if (res.Val < price.Val)
             {
                 // When diamonds are short nothing happens; any other currency opens the not-enough
@@ -365,10 +362,10 @@ internal class CraftNode : ExtMonoBeh
             }
             else
             {
-                User.PayRes(price);
+                DataStorage.User.PayRes(price);
                 _avatar.Slots++;
                 SFX.SoundManager.PlaySoundClip(string.Empty, "slot_buy");
-                User.SaveGame();
+                DataStorage.User.SaveGame();
                 Refresh();
                 theGame.TimeSendAnalytic.Send(AnaliticsCategory.farm, CmdNet.AnaliticModelBuyCraftSlot.Get(_avatar.Model.Id, _avatar.Id, price.Id, price.Val));
             }
@@ -464,7 +461,7 @@ internal class CraftNode : ExtMonoBeh
 
     private void UpdateInformation()
     {
-        User.SaveGame();
+        DataStorage.User.SaveGame();
         Refresh();
         View.Refresh();
     }
@@ -484,7 +481,7 @@ internal class CraftNode : ExtMonoBeh
         var count = res.Craft.Recipe.Count;
         for (var i = 0; i < count; i++)
         {
-            var localItem = User.GetRes(res.Craft.Recipe[i].Id).Val;
+            var localItem = DataStorage.User.GetRes(res.Craft.Recipe[i].Id).Val;
             if (localItem < res.Craft.Recipe[i].Val)
             {
                 flag = false;
@@ -515,12 +512,12 @@ internal class CraftNode : ExtMonoBeh
     {
         foreach (var item in res.Craft.Recipe)
         {
-            User.PayRes(item);
+            DataStorage.User.PayRes(item);
         }
 
         theGame.TheGame.GetComponent<GuiScene>().Refresh();
         var min = Helper.TimeStamp;
-        foreach (var craft in User.Crafts)
+        foreach (var craft in DataStorage.User.Crafts)
         {
             // With no later job, the start is now, so an idle building starts at once.
             if (craft.Avatar == _avatar.Id && min < craft.Timer)
@@ -533,10 +530,10 @@ internal class CraftNode : ExtMonoBeh
         {
             Model = res,
             Avatar = _avatar.Id,
-            Timer = min + User.AddVipToTime(res.Craft.Time, true)
+            Timer = min + DataStorage.User.AddVipToTime(res.Craft.Time, true)
         };
         theGame.TimeSendAnalytic.Send(AnaliticsCategory.farm, CmdNet.AnaliticModelAddCraft.Get(res.Id));
-        User.Crafts.Add(uc);
+        DataStorage.User.Crafts.Add(uc);
         return uc;
     }
 
@@ -550,7 +547,7 @@ internal class CraftNode : ExtMonoBeh
         var count = res.Craft.Recipe.Count;
         for (var i = 0; i < count; i++)
         {
-            var localItem = User.GetRes(res.Craft.Recipe[i].Id).Val;
+            var localItem = DataStorage.User.GetRes(res.Craft.Recipe[i].Id).Val;
             if (localItem < res.Craft.Recipe[i].Val)
             {
                 flag = false;

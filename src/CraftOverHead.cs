@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DataStorage;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -54,9 +53,9 @@ internal class CraftOverHead : ExtMonoBeh
         }
 
         _complete.Clear();
-        for (var i = 0; i < User.Crafts.Count; i++)
+        for (var i = 0; i < DataStorage.User.Crafts.Count; i++)
         {
-            var craft = User.Crafts[i];
+            var craft = DataStorage.User.Crafts[i];
             // Several finished jobs of one product show as a single icon.
             if (craft.Avatar == _avatar.Id && craft.Timer <= Helper.TimeStamp && !_complete.Contains(craft.Model))
             {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using utils;
-using Gui.Animations;
 using Spine.Unity;
 using UnityEngine.Events;
 

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using utils;
 using theGame;
 using Gui;
-using DataStorage;
 using CmdNet;
 
 /// <summary>
@@ -33,28 +32,28 @@ class DebugWnd : GuiScreen
         }
         if (btn == "btn_level_up")
         {
-            User.AddLevel();
-            int expTotal = User.GetExpCap();
-            int expAll = User.GetCurExpProgress();
+            DataStorage.User.AddLevel();
+            int expTotal = DataStorage.User.GetExpCap();
+            int expAll = DataStorage.User.GetCurExpProgress();
             // The experience bar is updated only when a GuiScene exists.
             if (TheGame.GetComponent<GuiScene>() != null)
             {
                 // Sends the remaining experience to next level, cap minus current progress.
                 TheGame.GetComponent<GuiScene>().AddToGuiComponent("exp_bar", expTotal - expAll);                
             }
-            User.IncAchiev(AchievType.Level, null);
+            DataStorage.User.IncAchiev(AchievType.Level, null);
         }
         else if (btn == "btn_level_down")
         {
             // Level does not drop below 1; no save or GUI refresh is done here.
-            if (User.Level > 1)
+            if (DataStorage.User.Level > 1)
             {
-                User.Level--;
+                DataStorage.User.Level--;
             }
         }
         else if (btn == "btn_real_100")
         {
-            User.GainReward("diamond", 100);
+            DataStorage.User.GainReward("diamond", 100);
             TheGame.GetComponent<GuiScene>().Refresh();
         }
         else if (btn == "btn_new_game")

@@ -36,7 +36,7 @@ class EdtElement : ExtMonoBeh
 		_content = idx;
 		// targ chooses the targets table instead of the elements table; idx must be in range for
 		// that table.
-		_icon.sprite = targ ? Storage.Targets[_content] : Storage.Elements[_content];
+		_icon.sprite = targ ? M3Storage.Storage.Targets[_content] : M3Storage.Storage.Elements[_content];
 	}
 
 	public bool IsOn

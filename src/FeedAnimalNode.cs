@@ -1,4 +1,3 @@
-using DataStorage;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -66,7 +65,7 @@ public class FeedAnimalNode : ExtMonoBeh {
         Debug.Log("Food resource -> " + View.GetAnimalFood().Id);
         _icon.sprite = ResStorage.GetSprite(View.GetAnimalFood().Graphics.Icon);
 
-        DbRes resource = User.GetRes(View.GetAnimalFood().Id);
+        DbRes resource = DataStorage.User.GetRes(View.GetAnimalFood().Id);
         _resourceCount.text = string.Format("{0}/{1}", resource.Val, 1);
     }
 

@@ -2,8 +2,6 @@ using UnityEngine;
 using utils;
 using UnityEngine.UI;
 using Gui;
-using Gui.Windows;
-using Gui.Animations;
 using Spine.Unity;
 using M3Storage;
 
@@ -47,7 +45,7 @@ public class GameTaskItem : ExtMonoBeh
 		// the same way.
 		_format = "{0}/" + (_target == 6 ? _limit / 2 : _limit);
 		SetVal(0);
-		_icon.sprite = Storage.Targets[_target];
+		_icon.sprite = M3Storage.Storage.Targets[_target];
 	}
 
 	public Targets Target { get { return (Targets)_target; }}

@@ -1,4 +1,3 @@
-using DataStorage;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -25,7 +24,7 @@ internal class GarbageNode : ExtMonoBeh
         View = view;
         var garbage = View.Model.Garbage;
         _icon.sprite = ResStorage.GetSprite(garbage.ClearingPrice.Cfg.Graphics.Icon);
-        var pay = User.GetRes(garbage.ClearingPrice.Id).Val;
+        var pay = DataStorage.User.GetRes(garbage.ClearingPrice.Id).Val;
         // This comparison reads the price through the view's avatar, while the labels use the
         // model from Setup.
         if(pay >= View.View.Avatar.Model.Garbage.ClearingPrice.Val)

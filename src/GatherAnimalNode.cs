@@ -1,4 +1,3 @@
-using DataStorage;
 using UnityEngine;
 using UnityEngine.UI;
 

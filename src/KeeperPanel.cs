@@ -1,7 +1,6 @@
 using theGame;
 using UnityEngine;
 using UnityEngine.UI;
-using theGui;
 using utils;
 using System;
 using System.Linq;

@@ -38,25 +38,25 @@ internal class LangWnd : GuiScreen
         if (btn == "btn_rus")
         {
             Lang.Instance.SetLang(SystemLanguage.Russian);
-            DataStorage.User.SaveGame(forceSaveMenuCoins:false);
+            DataStorage.User.SaveGame(saveDecoration: false);
             OnShow();
         }
         else if (btn == "btn_eng")
         {
             Lang.Instance.SetLang(SystemLanguage.English);
-            DataStorage.User.SaveGame(forceSaveMenuCoins: false);
+            DataStorage.User.SaveGame(saveDecoration: false);
             OnShow();
         }
         else if (btn == "btn_zho")
         {
             Lang.Instance.SetLang(SystemLanguage.ChineseSimplified);
-            DataStorage.User.SaveGame(forceSaveMenuCoins: false);
+            DataStorage.User.SaveGame(saveDecoration: false);
             OnShow();
         }
         else if (btn == "btn_chi")
         {
             Lang.Instance.SetLang(SystemLanguage.ChineseTraditional);
-            DataStorage.User.SaveGame(forceSaveMenuCoins: false);
+            DataStorage.User.SaveGame(saveDecoration: false);
             OnShow();
         }
         else

@@ -36,14 +36,14 @@ public class ManagerDataLoader : MonoBehaviour
         if (!DataStorage.Loaded)
         {
             StartCoroutine(LoadData());
-            theGame.SenderAnalyticComponent.Send<string>("system", "Start", "Game", true);
+            theGame.SenderAnalyticComponent.Send("system", "Start", "Game", true);
         }
         else
         {
             StartCoroutine(LoadScene());
         }
 
-        theGame.SenderAnalyticComponent.Send<string>("system", "first", "active game", false);
+        theGame.SenderAnalyticComponent.Send("system", "first", "active game", false);
     }
 
     public void LoadDeviceUser()
@@ -88,7 +88,7 @@ public class ManagerDataLoader : MonoBehaviour
         // Random.Range with ints excludes its upper bound, so the key runs from tip1 to tip20.
         TextTips.text = Lang.Get("tip" + (Random.Range(0,20) + 1));
         SetPercentToSlider(20);
-        theGame.SenderAnalyticComponent.Send<string>("system", "first", "load 20% game", false);
+        theGame.SenderAnalyticComponent.Send("system", "first", "load 20% game", false);
         yield return new WaitForSeconds(0.01f);
         DataStorage.CreateUser();
 
@@ -98,12 +98,12 @@ public class ManagerDataLoader : MonoBehaviour
         // product list is read from DataStorage.
         DataLoader.InitInaps();
         SetPercentToSlider(30);
-        theGame.SenderAnalyticComponent.Send<string>("system", "first", "load 30% game", false);
+        theGame.SenderAnalyticComponent.Send("system", "first", "load 30% game", false);
         yield return new WaitForSeconds(0.01f);
 
         DataLoader.Instance.LoadArt();
         SetPercentToSlider(40);
-        theGame.SenderAnalyticComponent.Send<string>("system", "first", "load 40% game", false);
+        theGame.SenderAnalyticComponent.Send("system", "first", "load 40% game", false);
         yield return new WaitForSeconds(0.01f);
 
         // A successful local save in device mode makes authorisation skip the server data
@@ -146,7 +146,7 @@ public class ManagerDataLoader : MonoBehaviour
     void AutorizationComplete(string data)
     {
         SetPercentToSlider(50);
-        theGame.SenderAnalyticComponent.Send<string>("system", "first", "load 50% game, and Autorization Complete", false);
+        theGame.SenderAnalyticComponent.Send("system", "first", "load 50% game, and Autorization Complete", false);
 
         UserLoginModel model = JsonUtility.FromJson<UserLoginModel>(data);
 
@@ -189,7 +189,7 @@ public class ManagerDataLoader : MonoBehaviour
     void LoadUserData(string data)
     {
         SetPercentToSlider(60);
-        theGame.SenderAnalyticComponent.Send<string>("system", "first", "load 60% game, and load user data", false);
+        theGame.SenderAnalyticComponent.Send("system", "first", "load 60% game, and load user data", false);
 
         Debug.Log("Loading ");
         // A result of -1 from SetUserDataModel skips the decoration request and finishes with the
@@ -205,7 +205,7 @@ public class ManagerDataLoader : MonoBehaviour
     void LoadUserDecoration(string data)
     {
         SetPercentToSlider(70);
-        theGame.SenderAnalyticComponent.Send<string>("system", "first", "load 70% game, and load user decoration", false);
+        theGame.SenderAnalyticComponent.Send("system", "first", "load 70% game, and load user decoration", false);
         // Empty decoration data falls back to the local save path rather than applying an empty
         // model.
         if (string.IsNullOrEmpty(data))
@@ -241,8 +241,8 @@ public class ManagerDataLoader : MonoBehaviour
         theGame.TimeSendAnalytic.Send(AnaliticsCategory.system, AnaliticModelStartGame.Get());
 
         SetPercentToSlider(90);
-        theGame.SenderAnalyticComponent.Send<string>("system", "first", "load 90% game, and go tutorial comix", false);
-        if (DataStorage.User.TutorPos.Phase == TutorialPhase.NONE)
+        theGame.SenderAnalyticComponent.Send("system", "first", "load 90% game, and go tutorial comix", false);
+        if (DataStorage.User.TutorPos.Phase == TutorPhase.none)
         {
             theGame.Startup.TutorPhase = TutorPhase.Complete;
         }

@@ -1,7 +1,5 @@
 using UnityEngine;
 using theGame;
-using DG;
-using DG.Tweening;
 using UnityEngine.UI;
 using Gui;
 using utils;

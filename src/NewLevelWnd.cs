@@ -76,7 +76,7 @@ internal class NewLevelWnd : GuiScreen
 			index++;
 		}
 		_levelVal.text = curLimit.ToString();
-		Singleton<SoundManager>.instance.PlayMusic(2);
+		Singleton<SoundManager>.instance.PlayMusic(2, true);
 		TimeSendAnalytic.Send(AnaliticsCategory.farm, AnaliticModelLevelUp.Get(curLimit));
 	}
 
@@ -122,7 +122,7 @@ internal class NewLevelWnd : GuiScreen
 
 	public override void OnHide()
 	{
-		SoundManager.PlayBackgroundMusic();
+		SoundManager.PlayBackgroundMusic(0, true);
 		base.OnHide();
 	}
 }

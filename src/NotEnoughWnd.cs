@@ -45,7 +45,7 @@ internal class NotEnoughWnd : GuiScreen
 	{
 		base.OnShow();
 		_res.Clear();
-		DbRes.Parse(ShowTag, _res);
+		DbRes.Parse(ShowTag, _res, true);
 		Helper.ResizePool(_pool, _sample, _res.Count);
 		// The total diamond price is the sum of each resource's buy price for its amount.
 		_priceVal = 0;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using DataStorage;
 
 public class PvpChestItemReward : MonoBehaviour
 {
@@ -40,7 +39,7 @@ public class PvpChestItemReward : MonoBehaviour
             else
             {
                 // Throws if the resource id is not in DataStorage.Resources.
-                var dbRes = DataStorage.DataStorage.Resources[ress[i].Id];
+                var dbRes = DataStorage.Resources[ress[i].Id];
 
                 string icon,name,val;
                 icon = ress[i].Cfg.Graphics.Icon;

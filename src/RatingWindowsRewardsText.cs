@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using theGame;
-using DataStorage;
 
 public class RatingWindowsRewardsText : MonoBehaviour
 {
@@ -29,10 +28,10 @@ public class RatingWindowsRewardsText : MonoBehaviour
         FrameText.text = utils.Lang.Get("i_prize_info8", TheGame.GetComponent<RatingManager>().CurrentSeason);
         RewardText.text = utils.Lang.Get("i_prize_info5", position);
 
-        if (User.UserReputationRating.CurrentViewSeasonsWindow > 0)
+        if (DataStorage.User.UserReputationRating.CurrentViewSeasonsWindow > 0)
         {
-            User.UserReputationRating.CurrentViewSeasonsWindow--;
-            User.SaveGame(false);
+            DataStorage.User.UserReputationRating.CurrentViewSeasonsWindow--;
+            DataStorage.User.SaveGame(false);
         }
     }
 }

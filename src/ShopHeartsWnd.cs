@@ -44,7 +44,7 @@ internal class ShopHeartsWnd : GuiScreen
             DataStorage.User.Hearts = DataStorage.Constants.Hearts.MaxCount;
             DataStorage.User.SaveGame(false);
             Manager.MoveScreenBack(string.Empty);
-            CmdNet.AnaliticModelBuyHearts analiticModelBuyHearts = CmdNet.AnaliticModelBuyHearts.Get(GameContext.Level, 1, string.Empty, DataStorage.Constants.Hearts.Price.Val);
+            string analiticModelBuyHearts = CmdNet.AnaliticModelBuyHearts.Get(GameContext.Level, 1, string.Empty, DataStorage.Constants.Hearts.Price.Val);
             theGame.TimeSendAnalytic.Send(AnaliticsCategory.match3, analiticModelBuyHearts);
         }
     }

@@ -1,5 +1,4 @@
 using System.Linq;
-using Analytics;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using Analytics;
 using UnityEngine;
 using UnityEngine.UI;
 

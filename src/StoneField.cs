@@ -1187,7 +1187,7 @@ internal class StoneField : ExtMonoBeh {
     void ApplyBoost2() {
         if (_boostStone != null && !_boostStone.IsBomb) {
             LevelStats.UseBoost(_selBoost.Id);
-            DataStorage.User.PayRes(_selBoost.Id);
+            DataStorage.User.PayRes(_selBoost.Id, 1);
             _boostStone.ChangeContent(Elements.BigBomb);
             DataStorage.User.SaveGame();
         }
@@ -1271,7 +1271,7 @@ internal class StoneField : ExtMonoBeh {
 
     void ApplyBoost() {
         LevelStats.UseBoost(_selBoost.Id);
-        DataStorage.User.PayRes(_selBoost.Id);
+        DataStorage.User.PayRes(_selBoost.Id, 1);
         DataStorage.User.SaveGame();
         if (_boostStone.IsChain) {
             _boostStone.Collect(0);

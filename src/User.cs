@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CmdNet;
 using Combat;
-using Core.Match3;
-using Core.Match3.Auttoactions;
-using Core.Match3.MedalCollecting;
 using ManagerTasks;
 
 using Quests;
@@ -889,7 +886,7 @@ public class User
     {
         // Pays 75% of the store price, with diamond prices first converted through DiamondCost.
         // Example: a price of 200 gives 150 gold, truncated toward zero.
-        var priceRes = FarmContext.MoveObj.Model.Store.GetPriceFor(DataStorage.User.CountMapObjects(FarmContext.MoveObj.Model) - 1);
+        var priceRes = item.Model.Store.GetPriceFor(DataStorage.User.CountMapObjects(item.Model) - 1);
         var price = priceRes.IsReal ? DataStorage.Constants.DiamondCost.GetVal(priceRes.Val) : priceRes.Val;
         int gold = (int) (price * 0.75f);
         return gold;

@@ -2,7 +2,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CookingPuzzle;
 using UnityEngine;
 
 namespace CmdNet

@@ -1,4 +1,3 @@
-using cmd;
 using theGame;
 using UnityEngine;
 using UnityEngine.UI;

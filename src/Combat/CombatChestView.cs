@@ -1,4 +1,3 @@
-using Core.Utils.Unity;
 using UnityEngine;
 
 namespace Combat

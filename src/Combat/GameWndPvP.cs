@@ -105,7 +105,7 @@ namespace Combat
 
             // A hidden clone of a field cell is the template for flying pieces; it is reparented
             // to the screen so flights can leave the field's area.
-            _flySample = _stones.GetChild<StoneCellPvP>("item").Clone();
+            _flySample = _stones.GetChild<StoneCellPvP>("item").Clone<StoneCellPvP>();
             _flySample.transform.SetParent(transform);
             _flySample.Visible = false;
             _additionalMove = GetNode("additional_move");
@@ -431,7 +431,7 @@ namespace Combat
                 // A free effect stays invisible here; the caller is expected to show it.
                 return _fxPool[i];
             }
-            var newEffect = _stoneFx.Clone();
+            var newEffect = _stoneFx.Clone<JemEffects>();
             _fxPool.Add(newEffect);
             return newEffect;
         }

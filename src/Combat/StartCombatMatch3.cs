@@ -1,6 +1,5 @@
 using UnityEngine;
 using theGame;
-using theGame.Match3;
 
 namespace Combat
 {

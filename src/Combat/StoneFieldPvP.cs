@@ -1629,7 +1629,7 @@ namespace Combat
 					new TweenWait(0.35f, delegate (GameObject arg)
 					{
 						StoneCellPvP component = arg.GetComponent<StoneCellPvP>();
-						component.Spawn();
+						component.Spawn(Vector3.zero);
 						CheckCombos();
 						for (int j = 0; j < _combos.Count; j++)
 						{

@@ -159,7 +159,7 @@ namespace theGame
 			
 			if (File.Exists(t_path))
 			{
-				StreamReader t_stream = new StreamReader(t_path, Encoding.ASCII);
+				StreamReader t_stream = new StreamReader(t_path, Encoding.UTF8);
 				t_jsonString = t_stream.ReadLine();
 				t_stream.Close();
 			}

@@ -59,6 +59,12 @@ namespace UnityEngine
         /// <summary>Forgets every object, scene and clock reading: a fresh engine for the next test.</summary>
         public static void Reset()
         {
+            foreach (GameObject go in _objects)
+            {
+                foreach (Component c in go._components)
+                    c._destroyed = true;
+                go._destroyed = true;
+            }
             _objects.Clear();
             _destroyQueue.Clear();
             _builds.Clear();
@@ -67,6 +73,7 @@ namespace UnityEngine
             SceneManager.ResetState();
             Time.ResetClock();
             Resources.ClearCache();
+            PlayerPrefs.Forget();
         }
 
         /// <summary>Loads the first scene at once, as the engine does at launch.</summary>

@@ -114,9 +114,29 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>The file or folder at a path under the root; as in Unity, the path's case doesn't matter.</summary>
         private static string FilePath(string relative)
         {
-            return Root == null ? null : Path.Combine(Root, relative.Replace('\\', '/'));
+            if (Root == null)
+                return null;
+            string current = Root;
+            foreach (string part in relative.Replace('\\', '/').Split('/'))
+            {
+                if (part.Length == 0)
+                    continue;
+                string exact = Path.Combine(current, part);
+                if (File.Exists(exact) || Directory.Exists(exact) || !Directory.Exists(current))
+                {
+                    current = exact;
+                    continue;
+                }
+                string match = null;
+                foreach (string entry in Directory.GetFileSystemEntries(current))
+                    if (string.Equals(Path.GetFileName(entry), part, StringComparison.OrdinalIgnoreCase))
+                        match = entry;
+                current = match ?? exact;
+            }
+            return current;
         }
 
         private static string FindText(string path)
@@ -127,8 +147,8 @@ namespace UnityEngine
             string dir = Path.GetDirectoryName(full);
             if (!Directory.Exists(dir))
                 return null;
-            foreach (string file in Directory.GetFiles(dir, Path.GetFileName(full) + ".*"))
-                if (!file.EndsWith(".prefab") && Path.GetFileNameWithoutExtension(file) == Path.GetFileName(full))
+            foreach (string file in Directory.GetFiles(dir))
+                if (!file.EndsWith(".prefab") && string.Equals(Path.GetFileNameWithoutExtension(file), Path.GetFileName(full), StringComparison.OrdinalIgnoreCase))
                     return file;
             return null;
         }

@@ -1,8 +1,9 @@
-// The host's part: the table of scenes (scene name -> root objects and the project's components they carry);
-// no scene files are written.
+// The host's part: the table of scenes (scene name -> root objects and the project's components they carry, wired
+// as the editor would wire them); no scene files are written.
 using theGame;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace Player
 {
@@ -15,10 +16,51 @@ namespace Player
         {
             EngineHost.Scenes[FirstScene] = () =>
             {
-                new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
-                new GameObject("EventSystem", typeof(EventSystem));
-                new GameObject("TheGame", typeof(GameState), typeof(ManagerGameElementsForEffect));
+                Basics();
+                // The game's services, in the order their Init needs; TheGame comes last and initialises them.
+                new GameObject("TheGame", typeof(GameState), typeof(SessionTimeManager), typeof(TimeSaveGame), typeof(TimeSendAnalytic),
+                    typeof(SenderAnalyticComponent), typeof(RatingManager), typeof(HeartsTimer), typeof(Quests.QuestSystemManager),
+                    typeof(ChunkManager), typeof(MapCellHelper), typeof(ManagerGameElementsForEffect), typeof(TcpNetComponent),
+                    typeof(MatchmakingComponent), typeof(CombatComponent), typeof(UNetComponent), typeof(ClanManager), typeof(TheGame));
+                new GameObject("Startup", typeof(Startup));
             };
+            EngineHost.Scenes["loading"] = () =>
+            {
+                Basics();
+                GameObject canvas = new GameObject("Canvas", typeof(Canvas));
+                ManagerDataLoader loader = Child(canvas, "loader").AddComponent<ManagerDataLoader>();
+                loader.ImageLoadingSlider = Child(canvas, "slider").AddComponent<Image>();
+                loader.TextTips = Child(canvas, "tips").AddComponent<Text>();
+                loader.ChooseLoadingMode = Child(canvas, "choose_mode");
+                ModeButton(loader.ChooseLoadingMode, "btn_device_user", "Device user").onClick.AddListener(loader.LoadDeviceUser);
+                ModeButton(loader.ChooseLoadingMode, "btn_hilevel_user", "High-level user").onClick.AddListener(loader.LoadHilevelUser);
+                ModeButton(loader.ChooseLoadingMode, "btn_lowlevel_user", "Low-level user").onClick.AddListener(loader.LoadLowlevelUser);
+            };
+            EngineHost.Scenes["farm"] = () =>
+            {
+                Basics();
+            };
+        }
+
+        /// <summary>The camera and the event system every scene has.</summary>
+        private static void Basics()
+        {
+            new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+            new GameObject("EventSystem", typeof(EventSystem));
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        private static Button ModeButton(GameObject parent, string name, string label)
+        {
+            GameObject go = Child(parent, name);
+            Child(go, "label").AddComponent<Text>().text = label;
+            return go.AddComponent<Button>();
         }
     }
 }
