@@ -65,8 +65,8 @@ public class IncXp : IncComponent
             GetGuiComponent("exp_bar") as ExpItem;
         // Needs the exp_bar component to be an ExpItem; otherwise item is null and this line
         // throws.
-        GameObject go1 = Helper.Clone(item.GetEffectTrail(), created.transform);
-        go1.SetActive(true);
+        if (created != null)
+            Helper.Clone(item.GetEffectTrail(), created.transform).SetActive(true);
         _flyCouns.Add(created);
         _index++;
         if (_index >= _counts.Count)

@@ -17,7 +17,7 @@ namespace theGame
 
     public void ConnectionToServer()
     {
-      GameConnection = new Connection("127.0.0.1", 33000);
+      GameConnection = new Connection("127.0.0.1", int.Parse(System.Environment.GetEnvironmentVariable("GAME_TCP_PORT") ?? "33000"));
       GameConnection.StartWorkServer();
       GameConnection.OnActionInClient = OnActionInClient;
       GameConnection.OnErrorInClient = OnErrorInClient;

@@ -35,6 +35,7 @@ namespace UnityEngine
         }
 
         private static readonly List<GameObject> _objects = new List<GameObject>();
+        private static float _fixedTime;
         private static readonly List<KeyValuePair<Object, float>> _destroyQueue = new List<KeyValuePair<Object, float>>();
         private static readonly Stack<BuildContext> _builds = new Stack<BuildContext>();
         private static readonly Dictionary<string, MethodInfo> _methods = new Dictionary<string, MethodInfo>();
@@ -66,6 +67,7 @@ namespace UnityEngine
                 go._destroyed = true;
             }
             _objects.Clear();
+            _fixedTime = 0f;
             _destroyQueue.Clear();
             _builds.Clear();
             Errors.Clear();
@@ -108,6 +110,11 @@ namespace UnityEngine
                 }
 
             MonoBehaviour[] live = Live();
+            for (_fixedTime += deltaTime * Time.timeScale; _fixedTime >= Time.fixedDeltaTime; _fixedTime -= Time.fixedDeltaTime)
+                foreach (MonoBehaviour mb in live)
+                    if (mb._started && mb.isActiveAndEnabled)
+                        Call(mb, "FixedUpdate");
+
             foreach (MonoBehaviour mb in live)
                 if (mb._started && mb.isActiveAndEnabled)
                     Call(mb, "Update");
@@ -228,6 +235,7 @@ namespace UnityEngine
                     AwakeAndEnable(mb);
         }
 
+        /// <summary>Called while the object is still active, just before it goes inactive: its behaviours get OnDisable.</summary>
         internal static void Deactivated(GameObject go)
         {
             foreach (MonoBehaviour mb in go.GetComponentsInChildren<MonoBehaviour>(false))

@@ -82,11 +82,10 @@ namespace UnityEngine
             if (_activeSelf == value)
                 return;
             bool wasActive = activeInHierarchy;
-            _activeSelf = value;
-            bool isActive = activeInHierarchy;
-            if (wasActive && !isActive)
+            if (wasActive && !value)
                 EngineHost.Deactivated(this);
-            else if (!wasActive && isActive)
+            _activeSelf = value;
+            if (!wasActive && activeInHierarchy)
                 EngineHost.Activated(this);
         }
 

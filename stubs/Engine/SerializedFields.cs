@@ -15,6 +15,9 @@ namespace UnityEngine
         private static int _depth;
         private static readonly Dictionary<Component, int> _depths = new Dictionary<Component, int>();
 
+        /// <summary>Fields a prefab description sets to null on purpose (a reference wired at run time): they get no blank.</summary>
+        internal static readonly HashSet<KeyValuePair<Component, string>> KeptNull = new HashSet<KeyValuePair<Component, string>>();
+
         /// <summary>The fields the engine serializes for a type: public or [SerializeField], not static, readonly or [NonSerialized].</summary>
         public static IEnumerable<FieldInfo> Of(Type type, bool allFields)
         {
@@ -50,7 +53,7 @@ namespace UnityEngine
                 if (IsEngineType(c.GetType()))
                     continue;
                 foreach (FieldInfo f in Of(c.GetType(), false))
-                    if (f.GetValue(c) == null)
+                    if (f.GetValue(c) == null && !KeptNull.Remove(new KeyValuePair<Component, string>(c, f.Name)))
                     {
                         object blank = Blank(f.FieldType, f.Name, c, depth);
                         if (blank != null)

@@ -114,6 +114,8 @@ namespace UnityEngine
             Vector3 worldPos = position;
             Quaternion worldRot = rotation;
             bool wasActive = gameObject.activeInHierarchy;
+            if (wasActive && newParent != null && !newParent.gameObject.activeInHierarchy)
+                EngineHost.Deactivated(gameObject);
             string oldScene = root.gameObject._scene;
             if (_parent != null)
                 _parent._children.Remove(this);
@@ -130,10 +132,7 @@ namespace UnityEngine
                 position = worldPos;
                 rotation = worldRot;
             }
-            bool isActive = gameObject.activeInHierarchy;
-            if (wasActive && !isActive)
-                EngineHost.Deactivated(gameObject);
-            else if (!wasActive && isActive)
+            if (!wasActive && gameObject.activeInHierarchy)
                 EngineHost.Activated(gameObject);
         }
 

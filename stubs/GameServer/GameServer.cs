@@ -1,8 +1,9 @@
 // Stand-in for the game's server: the HTTP server that the game's CmdNet client talks to (sign-in, the user's saved
 // game and decoration, level/name/icon/reputation, rating and season tables, static data, analytics). It listens on
 // http://127.0.0.1:<GAME_SERVER_PORT, default 8085>/ and keeps each user in a JSON file under GAME_SERVER_DATA
-// (default ./serverdata). Settings: GAME_SERVER_CLIENT_VERSION (latestClientVersion, default 11),
-// GAME_SERVER_SEASON_DAYS (length of a season, default 7).
+// (default ./serverdata), analytics batches logged to standard output and to analytics.log there. Settings: GAME_SERVER_CLIENT_VERSION (latestClientVersion, default 11),
+// GAME_SERVER_SEASON_DAYS (length of a season, default 7). Beside it runs the TCP side (TcpServer.cs: matchmaking and
+// combat relay) on 127.0.0.1:<GAME_TCP_PORT, default 33000>; both start and stop together.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,7 +31,7 @@ namespace GameServer
                     e.Cancel = true;
                     stop.Set();
                 };
-                Console.WriteLine("Game server on http://127.0.0.1:" + server.Port + "/");
+                Console.WriteLine("Game server on http://127.0.0.1:" + server.Port + "/ and tcp 127.0.0.1:" + server.TcpPort);
                 stop.Wait();
             }
         }
@@ -38,7 +39,14 @@ namespace GameServer
         /// <param name="staticsPath">The file answered for /statics; default statics.json beside this assembly.</param>
         public static RunningServer Start(int port, string dataDir, string staticsPath = null)
         {
-            return new RunningServer(port, dataDir, staticsPath ?? Path.Combine(AppContext.BaseDirectory, "statics.json"));
+            string tcpPort = Environment.GetEnvironmentVariable("GAME_TCP_PORT");
+            return Start(port, dataDir, staticsPath, string.IsNullOrEmpty(tcpPort) ? 33000 : int.Parse(tcpPort));
+        }
+
+        /// <param name="tcpPort">The port of the TCP side (matchmaking and combat) on 127.0.0.1.</param>
+        public static RunningServer Start(int port, string dataDir, string staticsPath, int tcpPort)
+        {
+            return new RunningServer(port, dataDir, staticsPath ?? Path.Combine(AppContext.BaseDirectory, "statics.json"), tcpPort);
         }
     }
 
@@ -76,11 +84,13 @@ namespace GameServer
         private readonly int _clientVersion;
         private readonly long _seasonLength;
         private readonly Dictionary<int, UserRecord> _users = new Dictionary<int, UserRecord>();
+        private readonly TcpServer _tcp;
         private int _lastUserId;
 
-        internal RunningServer(int port, string dataDir, string staticsPath)
+        internal RunningServer(int port, string dataDir, string staticsPath, int tcpPort)
         {
             Port = port;
+            TcpPort = tcpPort;
             _dataDir = dataDir;
             _staticsPath = staticsPath;
             _clientVersion = IntSetting("GAME_SERVER_CLIENT_VERSION", 11);
@@ -98,14 +108,18 @@ namespace GameServer
             _listener.Start();
             _thread = new Thread(Loop) { IsBackground = true, Name = "GameServer" };
             _thread.Start();
+            _tcp = TcpServer.Start(tcpPort);
         }
 
         public int Port { get; private set; }
+
+        public int TcpPort { get; private set; }
 
         public void Stop()
         {
             if (!_listener.IsListening)
                 return;
+            _tcp?.Stop();
             _listener.Stop();
             _listener.Close();
             _thread.Join();
@@ -186,6 +200,7 @@ namespace GameServer
                 case "POST /analytics":
                     UserRecord sender = FindByToken(request);
                     Console.WriteLine("analytics from user " + (sender == null ? "-" : sender.UserId.ToString()) + ": " + body);
+                    File.AppendAllText(Path.Combine(_dataDir, "analytics.log"), body.Replace("\n", " ") + "\n");
                     return "{}";
             }
 

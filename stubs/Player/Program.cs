@@ -52,13 +52,17 @@ namespace Player
                 case "click":
                     Click(arg);
                     break;
+                case "drag":
+                    string[] ends = arg.Split(' ');
+                    Drag(ends[0], ends[ends.Length - 1]);
+                    break;
                 case "tree":
                     Console.Write(Tree());
                     break;
                 case "quit":
                     return false;
                 default:
-                    Console.WriteLine("unknown command: " + verb + " (frames N, wait S, click PATH, tree, quit)");
+                    Console.WriteLine("unknown command: " + verb + " (frames N, wait S, click PATH, drag PATH PATH, tree, quit)");
                     break;
             }
             return true;
@@ -90,22 +94,112 @@ namespace Player
                 EngineHost.Frames(2, FrameTime);
                 return;
             }
+            // A world object: a tap at its place on the screen. A full-screen UI object (a stretched RectTransform,
+            // such as a touch catcher) is the UI under the pointer and gets the UI pointer events; the collider hit by
+            // the camera's ray gets OnMouseDown/OnMouseUp. The press lasts a frame; the mouse button is released a
+            // frame before the UI lets go, and its release is seen again in the frame the UI lets go.
             GameObject hitObject = target;
+            PointerEventData pointer = new PointerEventData(EventSystem.current);
             if (Camera.main != null)
             {
                 Vector3 screen = Camera.main.WorldToScreenPoint(target.transform.position);
                 Input.SetMousePosition(screen);
+                pointer.position = screen;
                 RaycastHit hit;
                 if (Physics.Raycast(Camera.main.ScreenPointToRay(screen), out hit))
                     hitObject = hit.collider.gameObject;
             }
+            GameObject screenUi = FullScreenUi();
+            if (screenUi != null)
+                foreach (IPointerDownHandler h in screenUi.GetComponents<IPointerDownHandler>())
+                    h.OnPointerDown(pointer);
             Input.SetMouseButton(0, true);
             hitObject.SendMessage("OnMouseDown");
             EngineHost.Frames(1, FrameTime);
             Input.SetMouseButton(0, false);
+            EngineHost.Frames(1, FrameTime);
+            if (screenUi != null)
+            {
+                foreach (IPointerUpHandler h in screenUi.GetComponents<IPointerUpHandler>())
+                    h.OnPointerUp(pointer);
+                foreach (IPointerClickHandler h in screenUi.GetComponents<IPointerClickHandler>())
+                    h.OnPointerClick(pointer);
+                Input.SetMouseButton(0, true);
+                Input.SetMouseButton(0, false);
+            }
             hitObject.SendMessage("OnMouseUp");
             hitObject.SendMessage("OnMouseUpAsButton");
+            EngineHost.Frames(2, FrameTime);
+        }
+
+        /// <summary>A drag with the mouse from the active object at FROM to the one at TO, over a few frames: the mouse
+        /// button is held while the pointer moves; FROM's UI drag handlers (or else the full-screen UI under the pointer)
+        /// get the pointer and drag events.</summary>
+        public static void Drag(string from, string to)
+        {
+            GameObject a = GameObject.Find(from);
+            GameObject b = GameObject.Find(to);
+            if (a == null || b == null)
+            {
+                Console.WriteLine("drag: no active object at " + (a == null ? from : to));
+                return;
+            }
+            Vector3 start = ScreenPoint(a);
+            Vector3 end = ScreenPoint(b);
+            GameObject ui = a.GetComponent<IBeginDragHandler>() != null || a.GetComponent<IPointerDownHandler>() != null ? a : FullScreenUi();
+            PointerEventData pointer = new PointerEventData(EventSystem.current);
+            pointer.position = start;
+            Input.SetMousePosition(start);
+            Input.SetMouseButton(0, true);
+            if (ui != null)
+            {
+                foreach (IPointerDownHandler h in ui.GetComponents<IPointerDownHandler>())
+                    h.OnPointerDown(pointer);
+                foreach (IBeginDragHandler h in ui.GetComponents<IBeginDragHandler>())
+                    h.OnBeginDrag(pointer);
+            }
             EngineHost.Frames(1, FrameTime);
+            const int steps = 6;
+            for (int i = 1; i <= steps; i++)
+            {
+                Vector3 at = start + (end - start) * ((float)i / steps);
+                Input.SetMousePosition(at);
+                pointer.position = at;
+                if (ui != null)
+                    foreach (IDragHandler h in ui.GetComponents<IDragHandler>())
+                        h.OnDrag(pointer);
+                EngineHost.Frames(1, FrameTime);
+            }
+            Input.SetMouseButton(0, false);
+            if (ui != null)
+            {
+                foreach (IEndDragHandler h in ui.GetComponents<IEndDragHandler>())
+                    h.OnEndDrag(pointer);
+                foreach (IPointerUpHandler h in ui.GetComponents<IPointerUpHandler>())
+                    h.OnPointerUp(pointer);
+            }
+            EngineHost.Frames(2, FrameTime);
+        }
+
+        /// <summary>Where an object is on the screen: on an unscaled (overlay) canvas its position is in screen pixels;
+        /// a world object's, or one on a canvas scaled into the world, goes through the camera.</summary>
+        private static Vector3 ScreenPoint(GameObject go)
+        {
+            Canvas canvas = go.GetComponentInParent<Canvas>();
+            if (Camera.main == null || (canvas != null && canvas.transform.lossyScale == Vector3.one))
+                return go.transform.position;
+            return Camera.main.WorldToScreenPoint(go.transform.position);
+        }
+
+        /// <summary>The last active UI object stretched over the whole screen that takes pointer events.</summary>
+        private static GameObject FullScreenUi()
+        {
+            GameObject found = null;
+            foreach (GameObject root in EngineHost.RootObjects())
+                foreach (RectTransform rt in root.GetComponentsInChildren<RectTransform>(false))
+                    if (rt.anchorMin == Vector2.zero && rt.anchorMax == Vector2.one && rt.GetComponent<IPointerDownHandler>() != null)
+                        found = rt.gameObject;
+            return found;
         }
 
         /// <summary>The active objects of the loaded scenes, one a line, indented by depth, with each Text's text.</summary>

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 namespace Player
 {
-    public static class SceneTable
+    public static partial class SceneTable
     {
         public const string FirstScene = "_Start";
 
@@ -36,20 +36,30 @@ namespace Player
                 ModeButton(loader.ChooseLoadingMode, "btn_hilevel_user", "High-level user").onClick.AddListener(loader.LoadHilevelUser);
                 ModeButton(loader.ChooseLoadingMode, "btn_lowlevel_user", "Low-level user").onClick.AddListener(loader.LoadLowlevelUser);
             };
-            EngineHost.Scenes["farm"] = () =>
-            {
-                Basics();
-            };
+            RegisterFarm();
+            RegisterVideo();
+            RegisterMatch3();
+            RegisterPvp();
         }
 
-        /// <summary>The camera and the event system every scene has.</summary>
-        private static void Basics()
+        static partial void RegisterFarm();
+
+        static partial void RegisterVideo();
+
+        static partial void RegisterMatch3();
+
+        static partial void RegisterPvp();
+
+        /// <summary>The camera and the event system every scene has; answers the scene's camera object.</summary>
+        internal static GameObject Basics()
         {
-            new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+            GameObject camera = new GameObject("Main Camera", typeof(Camera));
+            camera.tag = "MainCamera";
             new GameObject("EventSystem", typeof(EventSystem));
+            return camera;
         }
 
-        private static GameObject Child(GameObject parent, string name)
+        internal static GameObject Child(GameObject parent, string name)
         {
             GameObject go = new GameObject(name);
             go.transform.SetParent(parent.transform, false);

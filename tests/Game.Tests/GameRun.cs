@@ -25,12 +25,49 @@ namespace Game.Tests
             Port = FreePort();
             Environment.SetEnvironmentVariable("GAME_SAVEDATA", Path.Combine(Dir, "save"));
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + Port);
+            Environment.SetEnvironmentVariable("GAME_TCP_PORT", FreePort().ToString());
             if (withServer)
                 StartServer();
             EngineHost.Reset();
-            typeof(DataStorage).TypeInitializer.Invoke(null, null);
+            // The game's catalogues are static: each run starts them empty, as a new process would.
+            foreach (System.Reflection.FieldInfo f in typeof(DataStorage).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public))
+                if (!f.IsInitOnly && f.GetValue(null) != null && f.FieldType.IsClass && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
+                    f.SetValue(null, Activator.CreateInstance(f.FieldType));
+            DataStorage.Loaded = false;
+            DataStorage.LoadingState = 0;
+            DataStorage.User = null;
+            CmdNet.Net.ResetUrls();
             Player.SceneTable.Register();
             EngineHost.Start(Player.SceneTable.FirstScene);
+        }
+
+        /// <summary>
+        /// Signs in as this device's user from the loading scene's mode chooser and waits for the data to load.
+        /// </summary>
+        public bool SignIn()
+        {
+            if (!RunUntil(() => GameObject.Find("Canvas/choose_mode/btn_device_user") != null))
+                return false;
+            Click("Canvas/choose_mode/btn_device_user");
+            return RunUntil(() => DataStorage.Loaded);
+        }
+
+        /// <summary>
+        /// A run of a user who has played before and finished the tutorial: a first run signs in, the tutorial is
+        /// marked done and saved; the returned run starts the game again on the same save and server.
+        /// </summary>
+        public static GameRun ReturningUser()
+        {
+            string dir;
+            using (GameRun first = new GameRun())
+            {
+                first.SignIn();
+                DataStorage.User.TutorPos.Phase = TutorPhase.none;
+                DataStorage.User.SaveGame();
+                first.RunUntil(() => false, 60);
+                dir = first.Dir;
+            }
+            return new GameRun(dir);
         }
 
         public void StartServer()
@@ -72,7 +109,7 @@ namespace Game.Tests
             EngineHost.Reset();
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -2,10 +2,11 @@
 namespace UnityEngine
 {
     /// <summary>
-    /// A camera. Whatever its projection settings, points map as a plain orthographic view that ignores the camera's
-    /// rotation: the screen is Screen.width x Screen.height pixels, its centre shows the camera's position (x, y), one
-    /// world unit is Screen.height / (2 * orthographicSize) pixels, and rays start in the camera's z plane and run
-    /// along +z. Screen and world z are the distance along +z from the camera.
+    /// A camera. Whatever its projection settings, points map as a plain orthographic view along the camera's forward
+    /// axis: the screen is Screen.width x Screen.height pixels, its centre shows the camera's position, screen x and y
+    /// run along the camera's right and up axes, one world unit is Screen.height / (2 * orthographicSize) pixels, and
+    /// rays start in the camera's plane and run along its forward axis (+z when it is not rotated). Screen z is the
+    /// distance along that axis from the camera.
     /// </summary>
     public sealed class Camera : Behaviour
     {
@@ -64,16 +65,16 @@ namespace UnityEngine
 
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
-            Vector3 eye = transform.position;
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
             float ppu = PixelsPerUnit;
-            return new Vector3((position.x - eye.x) * ppu + Screen.width / 2f, (position.y - eye.y) * ppu + Screen.height / 2f, position.z - eye.z);
+            return new Vector3(local.x * ppu + Screen.width / 2f, local.y * ppu + Screen.height / 2f, local.z);
         }
 
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
-            Vector3 eye = transform.position;
             float ppu = PixelsPerUnit;
-            return new Vector3(eye.x + (position.x - Screen.width / 2f) / ppu, eye.y + (position.y - Screen.height / 2f) / ppu, eye.z + position.z);
+            Vector3 local = new Vector3((position.x - Screen.width / 2f) / ppu, (position.y - Screen.height / 2f) / ppu, position.z);
+            return transform.position + transform.rotation * local;
         }
 
         /// <summary>The screen point as a fraction of the screen: (0, 0) bottom left, (1, 1) top right.</summary>
@@ -97,11 +98,11 @@ namespace UnityEngine
             return ScreenToWorldPoint(ViewportToScreenPoint(position));
         }
 
-        /// <summary>The ray from the screen point in the camera's z plane, along +z; the point's z is ignored.</summary>
+        /// <summary>The ray from the screen point in the camera's plane, along its forward axis; the point's z is ignored.</summary>
         public Ray ScreenPointToRay(Vector3 position)
         {
             Vector3 origin = ScreenToWorldPoint(new Vector3(position.x, position.y, 0f));
-            return new Ray(origin, new Vector3(0f, 0f, 1f));
+            return new Ray(origin, transform.rotation * new Vector3(0f, 0f, 1f));
         }
 
         public Ray ViewportPointToRay(Vector3 position)

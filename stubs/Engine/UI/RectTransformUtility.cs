@@ -6,10 +6,10 @@ namespace UnityEngine
     /// ray runs along +z. The ray meets the rectangle's plane on either side of its start.</summary>
     public static class RectTransformUtility
     {
+        /// <summary>Where a point of the UI shows on the screen. The UI is drawn straight on the screen, its world units
+        /// being screen pixels (as Helper.MoveGuiToWorld places it), so the canvas camera passed in changes nothing.</summary>
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
         {
-            if (cam != null)
-                return cam.WorldToScreenPoint(worldPoint);
             return new Vector2(worldPoint.x, worldPoint.y);
         }
 

@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using CmdNet;
+using theGame;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>PvP over the TCP connection to the game server stand-in's TCP side.</summary>
+    public class TcpPvpTests
+    {
+        /// <summary>Keeps the combat messages a connection receives.</summary>
+        private sealed class CombatInbox : IResponseHandler
+        {
+            public readonly List<KeyValuePair<int, byte[]>> Messages = new List<KeyValuePair<int, byte[]>>();
+
+            public void HandleResponse(int command, byte[] data)
+            {
+                Messages.Add(new KeyValuePair<int, byte[]>(command, data));
+            }
+        }
+
+        /// <summary>
+        /// P5: the game's TCP components (on TheGame from the first scene) and a second client find each other, accept,
+        /// get the start model, and a move sent through CombatComponent reaches the other side. TcpNetComponent keeps
+        /// its connection in a static, so the second client is a plain Connection with its MatchmakingService.
+        /// </summary>
+        [Fact]
+        public void TwoClientsFindEachOtherAcceptAndAMoveReachesTheOtherSide()
+        {
+            try
+            {
+                using (GameRun run = new GameRun())
+                {
+                    Assert.True(run.SignIn());
+                    MatchmakingComponent matchmaking = TheGame.GetComponent<MatchmakingComponent>();
+                    CombatComponent combat = TheGame.GetComponent<CombatComponent>();
+
+                    Connection rival = new Connection("127.0.0.1", int.Parse(Environment.GetEnvironmentVariable("GAME_TCP_PORT")));
+                    CombatInbox rivalInbox = new CombatInbox();
+                    rival.AddResponseHandler(ECategory.Combat, rivalInbox);
+                    rival.StartWorkServer();
+                    Func<Func<bool>, bool> wait = condition => run.RunUntil(() =>
+                    {
+                        rival.Update();
+                        if (condition())
+                            return true;
+                        Thread.Sleep(5);
+                        return false;
+                    });
+                    Assert.True(wait(() => TcpNetComponent.GameConnection.IsLogin() && rival.IsLogin()));
+
+                    int asked = 0;
+                    pStartCombatModel myStart = null;
+                    pStartCombatModel rivalStart = null;
+                    matchmaking.OnActionAcceptStartGame = () => asked++;
+                    matchmaking.OnActionStartGame = model => myStart = model;
+                    rival.MatchmakingService.OnActionAcceptStartGame = () => asked++;
+                    rival.MatchmakingService.OnActionStartGame = model => rivalStart = model;
+
+                    matchmaking.StartFindCombat();
+                    rival.MatchmakingService.StartFindCombat(new pCombatUserModel { UserId = 9001, UserName = "Rival", IconId = "icon1" }, null, null);
+                    Assert.True(wait(() => asked == 2));
+
+                    matchmaking.AcceptStartGame();
+                    rival.MatchmakingService.AcceptStartGame();
+                    Assert.True(wait(() => myStart != null && rivalStart != null));
+                    Assert.Equal("Rival", myStart.UserModel.UserName);
+                    Assert.Equal(DataStorage.User.UserId, rivalStart.UserModel.UserId);
+                    Assert.Equal("pvp_test1", myStart.NameLevel);
+                    Assert.Equal(myStart.NameLevel, rivalStart.NameLevel);
+                    Assert.Equal(new[] { UNetRole.Client, UNetRole.LocalUser },
+                        new[] { (UNetRole)myStart.UserRole, (UNetRole)rivalStart.UserRole }.OrderBy(role => role));
+
+                    combat.Setup(myStart);
+                    Assert.NotNull(combat.LevelData);
+                    combat.ActionSwitchMove((int)UNetRole.Client);
+                    Assert.True(wait(() => rivalInbox.Messages.Count == 1));
+                    Assert.Equal(15, rivalInbox.Messages[0].Key);
+                    Assert.Equal((int)UNetRole.Client, ProtoHelper.ProtoDeserialize<pSwitchMoveModel>(rivalInbox.Messages[0].Value).Next);
+                }
+            }
+            finally
+            {
+                TcpNetComponent.GameConnection = null;
+            }
+        }
+    }
+}
