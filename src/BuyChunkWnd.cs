@@ -29,11 +29,11 @@ class BuyChunkWnd : GuiScreen
 
     public override void OnShow()
     {
+        base.OnShow();
+
         // Old price and requirement rows are destroyed before new ones are built, so repeated
         // shows don't stack rows.
         Clear();
-
-        base.OnShow();
 
         // With no selected plot or no matching config, the screen stays empty.
         Chunk chunk = TheGame.GetComponent<ChunkManager>().SelectedChunk;

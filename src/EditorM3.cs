@@ -181,8 +181,8 @@ internal class EditorM3 : GuiScreen
     {
         string old = _level.GetKey("id", string.Empty);
         File.Move(
-            Application.dataPath + "/resources/db/levels/" + old + ".json",
-            Application.dataPath + "/resources/db/levels/" + n + ".json"
+            Application.dataPath + "/Resources/db/levels/" + old + ".json",
+            Application.dataPath + "/Resources/db/levels/" + n + ".json"
         );
         _curLevel.Setup(n);
         _level.Add("id", n);
@@ -468,7 +468,7 @@ internal class EditorM3 : GuiScreen
         // The UTF8Encoding(true) instance is only used through GetBytes, which adds no byte order
         // mark.
         byte[] info = new UTF8Encoding(true).GetBytes(_levels.ToString());
-        FileStream levelsF = File.Create(Application.dataPath + "/resources/db/levels/levels.json");
+        FileStream levelsF = File.Create(Application.dataPath + "/Resources/db/levels/levels.json");
         levelsF.Write(info, 0, info.Length);
         levelsF.Flush();
         levelsF.Close();
@@ -517,7 +517,7 @@ internal class EditorM3 : GuiScreen
         SaveSpawns();
         byte[] info =
             new UTF8Encoding(true).GetBytes(_level.ToString());
-        FileStream levelsF = File.Create(Application.dataPath + "/resources/db/levels/"
+        FileStream levelsF = File.Create(Application.dataPath + "/Resources/db/levels/"
                                          + _level.GetKey("id", string.Empty) + ".json");
         levelsF.Write(info, 0, info.Length);
         levelsF.Flush();

@@ -9,7 +9,7 @@ using utils;
 /// </summary>
 public class ExpItem : ExtMonoBeh, Gui.GuiComponent
 {
-	int _expCur, _expCap;
+	int _expCur, _expCap, _level;
 	GameObject _expEffect, _expEffectTrail;
 	Image _expaBar;
 	Text _expaVal;
@@ -32,8 +32,9 @@ public class ExpItem : ExtMonoBeh, Gui.GuiComponent
 
     void Update () 
     {
-		// Reloads from storage whenever the stored progress differs from the cached value.
-		if(_expCur != DataStorage.User.GetCurExpProgress())
+		// Reloads from storage whenever the stored progress differs from the cached value, unless a
+		// level was gained: that one is shown when the next Add reaches the bar.
+		if(_level >= DataStorage.User.Level && _expCur != DataStorage.User.GetCurExpProgress())
 			SetData();
 
 		if(_addNewExp == false)
@@ -58,8 +59,8 @@ public class ExpItem : ExtMonoBeh, Gui.GuiComponent
 		_addNewExp = true;
 		_timeDisableAll = 0;
 		// On reaching the cap the extra experience carries over, e.g. 95 + 10 with cap 100 leaves
-		// 5, except on the last level.
-		if(_expCur >= _expCap)
+		// 5, except on the last level. A level gained since the bar was set counts as the cap reached.
+		if(_expCur >= _expCap || _level < DataStorage.User.Level)
 		{
 			if(!DataStorage.User.IsLastLevel)
 				_expCur -= _expCap;
@@ -78,6 +79,7 @@ public class ExpItem : ExtMonoBeh, Gui.GuiComponent
 
 	public void SetData()
 	{
+		_level = DataStorage.User.Level;
 		_expCap = DataStorage.User.GetExpCap();
 		_expCur = DataStorage.User.GetCurExpProgress();
 		_expaVal.text = _expCur + "/" + _expCap;

@@ -133,11 +133,10 @@ internal class FarmContext : ScreenManager
 			{
 				List<DbOffers> availOffers = DataStorage.Offers.FindAll((DbOffers x) => x.IsAvailable);
 				List<DbOffers> availAmongUnused = new List<DbOffers>();
-				// UsedOffers is indexed with the position in the filtered available list, not in
-				// DataStorage.Offers.
+				// UsedOffers is indexed with the offer's position in DataStorage.Offers.
 				for (int j = 0; j < availOffers.Count; j++)
 				{
-					if (!DataStorage.User.UsedOffers[j])
+					if (!DataStorage.User.UsedOffers[DataStorage.Offers.IndexOf(availOffers[j])])
 					{
 						availAmongUnused.Add(availOffers[j]);
 					}

@@ -14,12 +14,16 @@ public static class Helper
 
     private static System.Random _syncRandom = new System.Random();
 
+    private static DateTime _clockStart;
+
+    private static float _clockLast = float.MaxValue;
+
     /// <summary>
     /// Seconds since 1970 (UTC).
     /// </summary>
     public static long TimeStamp
     {
-        get { return (long)(DateTime.UtcNow - Epoch).TotalSeconds; }
+        get { return (long)(Now - Epoch).TotalSeconds; }
     }
 
     /// <summary>
@@ -27,7 +31,25 @@ public static class Helper
     /// </summary>
     public static long TimeStampMs
     {
-        get { return (long)(DateTime.UtcNow - Epoch).TotalMilliseconds; }
+        get { return (long)(Now - Epoch).TotalMilliseconds; }
+    }
+
+    /// <summary>
+    /// The time now on the engine's real-time clock (Time.realtimeSinceStartup) from the wall clock read when that
+    /// clock started, so game timers run with the frames; read again when the clock starts over.
+    /// </summary>
+    private static DateTime Now
+    {
+        get
+        {
+            float t = Time.realtimeSinceStartup;
+            if (t < _clockLast)
+            {
+                _clockStart = DateTime.UtcNow.AddSeconds(-t);
+            }
+            _clockLast = t;
+            return _clockStart.AddSeconds(t);
+        }
     }
 
     /// <summary>

@@ -143,6 +143,7 @@ internal class NotEnoughWnd : GuiScreen
 				return true;
 			}
 			_onBuy = onBuy;
+			_onHide = onHide;
 			// The tag carries only the shortfall: with 2 of 5 needed it opens "not_enough 3:id".
 			ScreenManager.CurManager.SwitchScreen("not_enough " + (price.Val - user.Val) + ":" + price.Id);
 			return true;

@@ -208,7 +208,7 @@ internal class RatingBoardWnd : GuiScreen
 
             // Row index used to scroll to the player; the lookup depends on how jmGamerModel
             // defines equality.
-            var index = ratingTableModel.gamers.IndexOf(player);
+            var index = ratingTableModel.gamers.FindIndex(x => x.userId == DataStorage.User.UserId);
             StartCoroutine(ShowItem(index, ratingTableModel.gamers.Count));
             _picHide.gameObject.SetActive(true);
             _playerItem.Visible = true;

@@ -105,7 +105,7 @@ namespace Combat
 
             // A hidden clone of a field cell is the template for flying pieces; it is reparented
             // to the screen so flights can leave the field's area.
-            _flySample = _stones.GetChild<StoneCellPvP>("item").Clone<StoneCellPvP>();
+            _flySample = _stones.GetComponentsInChildren<StoneCellPvP>(true).First(x => x.name == "item").Clone<StoneCellPvP>();
             _flySample.transform.SetParent(transform);
             _flySample.Visible = false;
             _additionalMove = GetNode("additional_move");

@@ -480,7 +480,8 @@ namespace utils
     }
 
     /// <summary>
-    /// A JSON array. Reading past the end throws, as with a List.
+    /// A JSON array. Reading an index it does not have gives an empty node, on which every getter returns its
+    /// default, as a missing member does: a level without targets reads as target type 0, count 0.
     /// </summary>
     public class JSONArray : JSONNode
     {
@@ -493,7 +494,7 @@ namespace utils
 
         public JSONNode this[int index]
         {
-            get { return _items[index]; }
+            get { return index >= 0 && index < _items.Count ? _items[index] : new JSONNode(); }
         }
 
         /// <summary>

@@ -76,6 +76,7 @@ namespace UnityEngine
             Time.ResetClock();
             Resources.ClearCache();
             PlayerPrefs.Forget();
+            Networking.Transport.Reset();
         }
 
         /// <summary>Loads the first scene at once, as the engine does at launch.</summary>
@@ -94,6 +95,12 @@ namespace UnityEngine
         public static void Wait(float seconds, float deltaTime = 1f / 30f)
         {
             Frames(Mathf.CeilToInt(seconds / deltaTime), deltaTime);
+        }
+
+        /// <summary>A serialized field of a component the host is building that the editor left empty: it gets no blank.</summary>
+        public static void KeepNull(Component component, string field)
+        {
+            SerializedFields.KeptNull.Add(new KeyValuePair<Component, string>(component, field));
         }
 
         public static void Step(float deltaTime)

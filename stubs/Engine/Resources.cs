@@ -64,9 +64,11 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>Forgets what was loaded and the folder, which the next load takes from the setting again.</summary>
         internal static void ClearCache()
         {
             _cache.Clear();
+            _root = null;
         }
 
         public static Object Load(string path)
@@ -111,6 +113,9 @@ namespace UnityEngine
                 if (file != null)
                     return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
             }
+            // An untyped load names no art type: the project keeps its materials under "shaders/".
+            if (type == typeof(Object) && path.StartsWith("shaders/"))
+                return new Material { name = Path.GetFileName(path) };
             return null;
         }
 

@@ -83,6 +83,7 @@ namespace GameServer
         private readonly string _staticsPath;
         private readonly int _clientVersion;
         private readonly long _seasonLength;
+        private readonly int _seasonCount;
         private readonly Dictionary<int, UserRecord> _users = new Dictionary<int, UserRecord>();
         private readonly TcpServer _tcp;
         private int _lastUserId;
@@ -95,6 +96,7 @@ namespace GameServer
             _staticsPath = staticsPath;
             _clientVersion = IntSetting("GAME_SERVER_CLIENT_VERSION", 11);
             _seasonLength = IntSetting("GAME_SERVER_SEASON_DAYS", 7) * 86400L;
+            _seasonCount = IntSetting("GAME_SERVER_SEASON_COUNT", 0);
 
             Directory.CreateDirectory(dataDir);
             foreach (string file in Directory.GetFiles(dataDir, "user_*.json"))
@@ -234,7 +236,9 @@ namespace GameServer
                     int gained = Value(body).GetInt32();
                     int season = CurrentSeason();
                     user.Rating += gained;
-                    user.SeasonRatings[season] = user.SeasonRatings.GetValueOrDefault(season) + gained;
+                    // After the last season has ended, no season counts the gain.
+                    if (_seasonCount == 0 || season < _seasonCount || Now() < SeasonStart(season + 1))
+                        user.SeasonRatings[season] = user.SeasonRatings.GetValueOrDefault(season) + gained;
                     break;
                 case "POST /user/ratingkey":
                     user.RatingKeys[CurrentSeason() - 1] = Value(body).GetString();
@@ -326,22 +330,35 @@ namespace GameServer
             });
         }
 
-        /// <summary>Seasons follow one another every GAME_SERVER_SEASON_DAYS from 2024-01-01 UTC, numbered from 1.</summary>
+        /// <summary>
+        /// Seasons follow one another every GAME_SERVER_SEASON_DAYS from 2024-01-01 UTC, numbered from 1; the running
+        /// one. With GAME_SERVER_SEASON_COUNT set the server runs that many seasons: once the last is over, no season
+        /// runs and this is the last one.
+        /// </summary>
         private int CurrentSeason()
         {
-            long now = (long)(DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds;
-            long epoch = (long)(SeasonEpoch - DateTime.UnixEpoch).TotalSeconds;
-            return (int)((now - epoch) / _seasonLength) + 1;
+            int season = (int)((Now() - SeasonStart(1)) / _seasonLength) + 1;
+            return _seasonCount > 0 ? Math.Min(season, _seasonCount) : season;
         }
 
-        /// <summary>The two seasons before the running one, the running one and the next, with inclusive bounds.</summary>
+        private long SeasonStart(int season)
+        {
+            return (long)(SeasonEpoch - DateTime.UnixEpoch).TotalSeconds + (season - 1) * _seasonLength;
+        }
+
+        private static long Now()
+        {
+            return (long)(DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds;
+        }
+
+        /// <summary>The two seasons before the running one, the running one and the next (if any), with inclusive bounds.</summary>
         private IEnumerable<object> Seasons()
         {
-            long epoch = (long)(SeasonEpoch - DateTime.UnixEpoch).TotalSeconds;
             int current = CurrentSeason();
-            for (int season = Math.Max(1, current - 2); season <= current + 1; season++)
+            int last = _seasonCount > 0 ? Math.Min(current + 1, _seasonCount) : current + 1;
+            for (int season = Math.Max(1, current - 2); season <= last; season++)
             {
-                long start = epoch + (season - 1) * _seasonLength;
+                long start = SeasonStart(season);
                 yield return new { season, startTime = start, finishTime = start + _seasonLength - 1, rewards = Rewards() };
             }
         }

@@ -1,6 +1,7 @@
 // The host's part: a console program that plays the engine's role. It loads the first scene, runs frames on a
 // virtual clock and reads commands from standard input: frames N, wait S, click PATH, tree, quit.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using UnityEngine;
@@ -52,6 +53,18 @@ namespace Player
                 case "click":
                     Click(arg);
                     break;
+                case "hold":
+                    int at = arg.IndexOf(' ');
+                    Click(arg.Substring(at + 1).Trim(), float.Parse(arg.Substring(0, at), CultureInfo.InvariantCulture));
+                    break;
+                case "tap":
+                    string[] xy = arg.Split(' ');
+                    Tap(new Vector3(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture), 0f));
+                    break;
+                case "type":
+                    int gap = arg.IndexOf(' ');
+                    Type(gap < 0 ? arg : arg.Substring(0, gap), gap < 0 ? "" : arg.Substring(gap + 1));
+                    break;
                 case "drag":
                     string[] ends = arg.Split(' ');
                     Drag(ends[0], ends[ends.Length - 1]);
@@ -62,17 +75,18 @@ namespace Player
                 case "quit":
                     return false;
                 default:
-                    Console.WriteLine("unknown command: " + verb + " (frames N, wait S, click PATH, drag PATH PATH, tree, quit)");
+                    Console.WriteLine("unknown command: " + verb + " (frames N, wait S, click PATH, hold S PATH, tap X Y, drag PATH PATH, type PATH TEXT, tree, quit)");
                     break;
             }
             return true;
         }
 
         /// <summary>A pointer click on the active object at PATH: UI handlers get the pointer events; a world object gets
-        /// OnMouseDown/OnMouseUp through the camera and a raycast. Two frames run.</summary>
-        public static void Click(string path)
+        /// OnMouseDown/OnMouseUp through the camera and a raycast. Two frames run. A press on a world object may be held
+        /// for some seconds (a long press).</summary>
+        public static void Click(string path, float hold = 0f)
         {
-            GameObject target = GameObject.Find(path);
+            GameObject target = Find(path);
             if (target == null)
             {
                 Console.WriteLine("click: no active object at " + path);
@@ -98,11 +112,25 @@ namespace Player
             // such as a touch catcher) is the UI under the pointer and gets the UI pointer events; the collider hit by
             // the camera's ray gets OnMouseDown/OnMouseUp. The press lasts a frame; the mouse button is released a
             // frame before the UI lets go, and its release is seen again in the frame the UI lets go.
-            GameObject hitObject = target;
+            Vector3 screen = Vector3.zero;
+            if (Camera.main != null)
+            {
+                // A map object stands at a corner of its footprint on the grid: the tap goes to the footprint's middle.
+                MapObjView mapObj = target.GetComponent<MapObjView>();
+                Vector3 place = mapObj != null && mapObj.Avatar != null ? mapObj.CenterPosition : target.transform.position;
+                screen = Camera.main.WorldToScreenPoint(place);
+            }
+            Tap(screen, target, hold);
+        }
+
+        /// <summary>A tap at a point of the screen (pixels from the bottom left), held for some seconds for a long press:
+        /// the full-screen UI gets the UI pointer events and the collider hit by the camera's ray (else the object given)
+        /// gets OnMouseDown/OnMouseUp.</summary>
+        public static void Tap(Vector3 screen, GameObject hitObject = null, float hold = 0f)
+        {
             PointerEventData pointer = new PointerEventData(EventSystem.current);
             if (Camera.main != null)
             {
-                Vector3 screen = Camera.main.WorldToScreenPoint(target.transform.position);
                 Input.SetMousePosition(screen);
                 pointer.position = screen;
                 RaycastHit hit;
@@ -114,8 +142,10 @@ namespace Player
                 foreach (IPointerDownHandler h in screenUi.GetComponents<IPointerDownHandler>())
                     h.OnPointerDown(pointer);
             Input.SetMouseButton(0, true);
-            hitObject.SendMessage("OnMouseDown");
+            hitObject?.SendMessage("OnMouseDown");
             EngineHost.Frames(1, FrameTime);
+            if (hold > 0f)
+                EngineHost.Wait(hold, FrameTime);
             Input.SetMouseButton(0, false);
             EngineHost.Frames(1, FrameTime);
             if (screenUi != null)
@@ -127,8 +157,8 @@ namespace Player
                 Input.SetMouseButton(0, true);
                 Input.SetMouseButton(0, false);
             }
-            hitObject.SendMessage("OnMouseUp");
-            hitObject.SendMessage("OnMouseUpAsButton");
+            hitObject?.SendMessage("OnMouseUp");
+            hitObject?.SendMessage("OnMouseUpAsButton");
             EngineHost.Frames(2, FrameTime);
         }
 
@@ -137,8 +167,8 @@ namespace Player
         /// get the pointer and drag events.</summary>
         public static void Drag(string from, string to)
         {
-            GameObject a = GameObject.Find(from);
-            GameObject b = GameObject.Find(to);
+            GameObject a = Find(from);
+            GameObject b = Find(to);
             if (a == null || b == null)
             {
                 Console.WriteLine("drag: no active object at " + (a == null ? from : to));
@@ -178,6 +208,56 @@ namespace Player
                 foreach (IPointerUpHandler h in ui.GetComponents<IPointerUpHandler>())
                     h.OnPointerUp(pointer);
             }
+            EngineHost.Frames(2, FrameTime);
+        }
+
+        /// <summary>The active object at PATH (names separated by '/'); a name may end in [i] for the i-th active object
+        /// of that name among its siblings (copies of a list's item share its name), [0] being the first.</summary>
+        public static GameObject Find(string path)
+        {
+            if (path.IndexOf('[') < 0)
+                return GameObject.Find(path);
+            List<Transform> level = new List<Transform>();
+            foreach (GameObject root in EngineHost.RootObjects())
+                level.Add(root.transform);
+            Transform found = null;
+            foreach (string part in path.Trim('/').Split('/'))
+            {
+                // A bracket that holds no number is part of the name, as in the match-3 cells' "cell[2,3]".
+                int open = part.IndexOf('[');
+                int index = 0;
+                string name = open >= 0 && int.TryParse(part.Substring(open + 1).TrimEnd(']'), out index) ? part.Substring(0, open) : part;
+                found = null;
+                foreach (Transform t in level)
+                    if (t.name == name && t.gameObject.activeSelf && index-- == 0)
+                    {
+                        found = t;
+                        break;
+                    }
+                if (found == null)
+                    return null;
+                level.Clear();
+                for (int i = 0; i < found.childCount; i++)
+                    level.Add(found.GetChild(i));
+            }
+            return found.gameObject;
+        }
+
+        /// <summary>Types TEXT into the input field at PATH: the field takes the focus, each character goes through the
+        /// field's check (onValidateInput) and the edit ends (onEndEdit).</summary>
+        public static void Type(string path, string text)
+        {
+            GameObject target = Find(path);
+            InputField field = target != null ? target.GetComponent<InputField>() : null;
+            if (field == null)
+            {
+                Console.WriteLine("type: no active input field at " + path);
+                return;
+            }
+            field.ActivateInputField();
+            foreach (char c in text)
+                field.TypeChar(c);
+            field.DeactivateInputField();
             EngineHost.Frames(2, FrameTime);
         }
 

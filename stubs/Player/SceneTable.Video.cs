@@ -19,6 +19,7 @@ namespace Player
             EngineHost.Scenes["video"] = () =>
             {
                 GameObject canvas = new GameObject("Comics", typeof(Canvas));
+                canvas.GetComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
                 canvas.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1280f, 720f);
 
                 GameObject comic = Child(canvas, "comics_0");

@@ -23,6 +23,12 @@ namespace Player
                     typeof(ChunkManager), typeof(MapCellHelper), typeof(ManagerGameElementsForEffect), typeof(TcpNetComponent),
                     typeof(MatchmakingComponent), typeof(CombatComponent), typeof(UNetComponent), typeof(ClanManager), typeof(TheGame));
                 new GameObject("Startup", typeof(Startup));
+                // The music and sound player, kept across scenes, with its list of sounds; it makes its own audio sources.
+                SFX.SoundManager sounds = new GameObject("SoundManager").AddComponent<SFX.SoundManager>();
+                sounds.isPersistant = true;
+                EngineHost.KeepNull(sounds, "_musicSource");
+                EngineHost.KeepNull(sounds, "_sfxSource");
+                FarmWire(sounds, "json", Resources.Load<TextAsset>("SFX_Music/sounds"));
             };
             EngineHost.Scenes["loading"] = () =>
             {

@@ -100,7 +100,8 @@ namespace UnityEngine.Purchasing
 
     public class ProductMetadata
     {
-        public string localizedPriceString = "";
+        /// <summary>The store's price text; the stand-in store sells every product at one price.</summary>
+        public string localizedPriceString = "0.99 $";
     }
 
     public class Product

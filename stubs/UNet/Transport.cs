@@ -34,6 +34,18 @@ namespace UnityEngine.Networking
             _listenPort = -1;
         }
 
+        /// <summary>
+        /// Forgets the server, the links and the messages under way, as a new process starts with none (the engine's
+        /// reset).
+        /// </summary>
+        public static void Reset()
+        {
+            NetworkServer.Shutdown();
+            ClientScene.DestroyAllClientObjects();
+            _packets.Clear();
+            _listenPort = -1;
+        }
+
         /// <summary>Links a client's end to the server listening at address:port; false when nothing listens there.</summary>
         public static bool Connect(NetworkConnection clientEnd, string address, int port)
         {

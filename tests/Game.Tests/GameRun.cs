@@ -36,6 +36,15 @@ namespace Game.Tests
             DataStorage.Loaded = false;
             DataStorage.LoadingState = 0;
             DataStorage.User = null;
+            FarmContext.MoveObj = null;
+            FarmContext.ThingsMoveDisabled = false;
+            ScreenManager.ValidTouch = null;
+            ScreenManager.StartupScreen = null;
+            TutorHideUi.HidedElements.Clear();
+            Animal.onClick = null;
+            // The farm camera keeps its place for the next farm in a static (as after a match-3 level).
+            typeof(CameraZoom).GetField("_isCache", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
+            Animal.onStateChange = null;
             CmdNet.Net.ResetUrls();
             Player.SceneTable.Register();
             EngineHost.Start(Player.SceneTable.FirstScene);

@@ -12,6 +12,18 @@ namespace UnityEngine
         [SerializeField]
         private int _sortingOrder;
 
+        [SerializeField]
+        private RenderMode _renderMode = RenderMode.ScreenSpaceCamera;
+
+        /// <summary>How the canvas is drawn: by a camera (the stand-in's default, as the game's canvases are), or straight
+        /// on the screen (ScreenSpaceOverlay), its world units being screen pixels; RectTransformUtility then ignores the
+        /// camera it is given.</summary>
+        public RenderMode renderMode
+        {
+            get { return _renderMode; }
+            set { _renderMode = value; }
+        }
+
         /// <summary>Whether a nested canvas uses its own sortingOrder rather than its parent's.</summary>
         public bool overrideSorting
         {
@@ -24,6 +36,16 @@ namespace UnityEngine
             get { return _sortingOrder; }
             set { _sortingOrder = value; }
         }
+    }
+}
+
+namespace UnityEngine
+{
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay,
+        ScreenSpaceCamera,
+        WorldSpace
     }
 }
 

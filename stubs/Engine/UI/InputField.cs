@@ -38,6 +38,10 @@ namespace UnityEngine.UI
         [NonSerialized]
         private bool _focused;
 
+        /// <summary>The whole text is selected, as when the field takes the focus: the next typed character replaces it.</summary>
+        [NonSerialized]
+        private bool _allSelected;
+
         public string text
         {
             get { return _text; }
@@ -87,18 +91,35 @@ namespace UnityEngine.UI
             set { _onValueChanged = value; }
         }
 
-        /// <summary>Called for each character the user types; the stand-in has no typing, so only the game sets it.</summary>
+        /// <summary>Called for each character the user types (TypeChar).</summary>
         public OnValidateInput onValidateInput
         {
             get { return _onValidateInput; }
             set { _onValidateInput = value; }
         }
 
-        /// <summary>Starts editing (gives the field the keyboard focus).</summary>
+        /// <summary>A character typed while the field has the focus: onValidateInput may change it or drop it ('\0'); the
+        /// first one after the focus replaces the selected text.</summary>
+        public void TypeChar(char c)
+        {
+            if (!_focused)
+                return;
+            string before = _allSelected ? "" : _text;
+            if (_onValidateInput != null)
+                c = _onValidateInput(before, before.Length, c);
+            if (c != '\0')
+            {
+                _allSelected = false;
+                text = before + c;
+            }
+        }
+
+        /// <summary>Starts editing (gives the field the keyboard focus); the whole text is selected, as Unity's field does
+        /// on focus (onFocusSelectAll).</summary>
         public void ActivateInputField()
         {
             if (IsActive() && IsInteractable())
-                _focused = true;
+                _focused = _allSelected = true;
         }
 
         /// <summary>Ends editing: the listeners of onEndEdit get the text.</summary>

@@ -2,8 +2,9 @@
 namespace UnityEngine
 {
     /// <summary>Maps screen points onto UI rectangles. With a camera, a screen point is the camera's ray through it (see
-    /// Camera); without one (a canvas drawn straight on the screen), screen pixels are world units of the plane z = 0 and the
-    /// ray runs along +z. The ray meets the rectangle's plane on either side of its start.</summary>
+    /// Camera); without one, or on a canvas drawn straight on the screen (Canvas.renderMode ScreenSpaceOverlay), screen
+    /// pixels are world units of the plane z = 0 and the ray runs along +z. The ray meets the rectangle's plane on either
+    /// side of its start.</summary>
     public static class RectTransformUtility
     {
         /// <summary>Where a point of the UI shows on the screen. The UI is drawn straight on the screen, its world units
@@ -17,6 +18,9 @@ namespace UnityEngine
         public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
         {
             worldPoint = new Vector3(0f, 0f, 0f);
+            Canvas canvas = rect.GetComponentInParent<Canvas>();
+            if (canvas != null && canvas.renderMode == RenderMode.ScreenSpaceOverlay)
+                cam = null;
             Ray ray = cam != null ? cam.ScreenPointToRay(screenPoint) : new Ray(new Vector3(screenPoint.x, screenPoint.y, 0f), new Vector3(0f, 0f, 1f));
             Vector3 normal = rect.rotation * new Vector3(0f, 0f, 1f);
             float along = Vector3.Dot(ray.direction, normal);

@@ -219,8 +219,9 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>A value between minValue and maxValue; setting a new value calls the listeners of onValueChanged.</summary>
-    public class Slider : Selectable
+    /// <summary>A value between minValue and maxValue; setting a new value calls the listeners of onValueChanged. The
+    /// pointer pressed on it or dragged over it sets the value from where it is along the slider, left to right.</summary>
+    public class Slider : Selectable, IDragHandler
     {
         [Serializable]
         public class SliderEvent : UnityEvent<float>
@@ -269,6 +270,29 @@ namespace UnityEngine.UI
         {
             get { return _value; }
             set { Set(value); }
+        }
+
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            base.OnPointerDown(eventData);
+            if (IsPressed())
+                SetFromPointer(eventData.position);
+        }
+
+        public void OnDrag(PointerEventData eventData)
+        {
+            if (IsPressed())
+                SetFromPointer(eventData.position);
+        }
+
+        private void SetFromPointer(Vector2 screen)
+        {
+            RectTransform rect = transform as RectTransform;
+            Vector2 local;
+            if (rect == null || !RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, screen, Camera.main, out local))
+                return;
+            Rect r = rect.rect;
+            Set(Mathf.Lerp(_minValue, _maxValue, r.width > 0f ? (local.x - r.xMin) / r.width : 0f));
         }
 
         private void Set(float input)
