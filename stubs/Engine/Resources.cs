@@ -116,6 +116,9 @@ namespace UnityEngine
             // An untyped load names no art type: the project keeps its materials under "shaders/".
             if (type == typeof(Object) && path.StartsWith("shaders/"))
                 return new Material { name = Path.GetFileName(path) };
+            // ... and its sounds under "SFX_Music/" (SoundManager loads its list's clips untyped).
+            if (type == typeof(Object) && path.StartsWith("SFX_Music/"))
+                return Load(path, typeof(AudioClip));
             return null;
         }
 

@@ -24,7 +24,9 @@ namespace Player
                 canvas.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1280f, 720f);
                 canvas.transform.localScale = new Vector3(CanvasScale, CanvasScale, CanvasScale);
                 // GameContext.Awake reads its music child, so the child exists before the component is added.
-                Child(canvas, "music").AddComponent<AudioSource>().loop = true;
+                AudioSource music = Child(canvas, "music").AddComponent<AudioSource>();
+                music.loop = true;
+                music.clip = Resources.Load<AudioClip>("SFX_Music/music/game");
                 EffectScene effects = Child(canvas, "effects").AddComponent<EffectScene>();
                 effects.FlyGameElement = Resources.Load<GameObject>("farm/scene/fly_element");
                 canvas.AddComponent<GameContext>();

@@ -29,6 +29,9 @@ namespace Player
                 EngineHost.KeepNull(sounds, "_musicSource");
                 EngineHost.KeepNull(sounds, "_sfxSource");
                 FarmWire(sounds, "json", Resources.Load<TextAsset>("SFX_Music/sounds"));
+                // Its music: 0 the farm's (also after achievements and PvP), 1 the PvP battle's, 2 the achievements'.
+                sounds.musicClips = new[] { Resources.Load<AudioClip>("SFX_Music/music/farm"),
+                    Resources.Load<AudioClip>("SFX_Music/music/battle"), Resources.Load<AudioClip>("SFX_Music/music/achievements") };
             };
             EngineHost.Scenes["loading"] = () =>
             {

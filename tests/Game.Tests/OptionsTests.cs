@@ -28,11 +28,37 @@ namespace Game.Tests
                 bool sound = DataStorage.User.Sound;
                 run.Click("Canvas/farm/options/btn_sound");
                 Assert.Equal(!sound, DataStorage.User.Sound);
+                // SoundManager follows both toggles: its music sources and its sound sources are muted when off.
+                SFX.SoundManager sounds = SFX.SoundManager.instance;
+                Assert.Equal(music, sounds._musicSource.mute);
+                Assert.Equal(sound, sounds._sfxSource.mute);
+                run.Click("Canvas/farm/options/btn_sound");
+                Assert.Equal(!sound, sounds._sfxSource.mute);
+                run.Click("Canvas/farm/options/btn_sound");
 
                 run.Click("Canvas/farm/options/exit");
                 Assert.True(run.RunUntil(() => run.Scene == "loading"));
                 Assert.True(run.RunUntil(() => run.Scene == "farm"));
                 Assert.Equal(!music, DataStorage.User.Music);
+            }
+        }
+
+        [Fact]
+        public void WipeQuitsAndTheNextStartRejectsTheWipedSave()
+        {
+            string dir;
+            using (GameRun run = AtTheFarm())
+            {
+                run.Click("Canvas/farm/bottom/btn_option");
+                run.Click("Canvas/farm/options/wipe/btn_wipe");
+                Assert.True(run.RunUntil(() => EngineHost.QuitRequested));
+                dir = run.Dir;
+            }
+            using (GameRun next = new GameRun(dir))
+            {
+                Assert.True(next.SignIn());
+                // The save of version 13 is dropped for a new game, which starts with the tutorial.
+                Assert.NotEqual(TutorPhase.none, DataStorage.User.TutorPos.Phase);
             }
         }
 

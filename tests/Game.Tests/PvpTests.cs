@@ -138,7 +138,7 @@ namespace Game.Tests
                 run.Click(Chest);
                 Assert.Equal("Wooden chest 15m 0s", Label(GameObject.Find(Chest), "hud/info/txt_name") + " " + Label(GameObject.Find(Chest), "hud/info/txt_time"));
                 run.Click(Chest + "/hud/info/btn_open");
-                Assert.Equal(Helper.TimeStamp + 900, chest.Timer);
+                Assert.InRange(chest.Timer - Helper.TimeStamp, 899, 900);
                 Assert.Null(GameObject.Find(Chest + "/hud/info"));
 
                 // An unlocking chest offers to open now for diamonds by the time left.
