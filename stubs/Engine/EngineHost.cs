@@ -137,6 +137,14 @@ namespace UnityEngine
                     Call(mb, "LateUpdate");
 
             foreach (MonoBehaviour mb in Live())
+                if (mb._started && mb.isActiveAndEnabled && FindMethod(mb.GetType(), "OnGUI") != null)
+                {
+                    GUI.Current = mb.gameObject;
+                    Call(mb, "OnGUI");
+                }
+            GUI.EndFrame();
+
+            foreach (MonoBehaviour mb in Live())
                 RunCoroutines(mb, true);
 
             ProcessDestroyQueue();

@@ -61,6 +61,18 @@ namespace Player
                     string[] xy = arg.Split(' ');
                     Tap(new Vector3(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture), 0f));
                     break;
+                case "rtap":
+                    string[] rxy = arg.Split(' ');
+                    RightTap(new Vector3(float.Parse(rxy[0], CultureInfo.InvariantCulture), float.Parse(rxy[1], CultureInfo.InvariantCulture), 0f));
+                    break;
+                case "gui":
+                    int sep = arg.IndexOf(' ');
+                    PressGui(arg.Substring(0, sep), arg.Substring(sep + 1));
+                    break;
+                case "inspect":
+                    string[] set = arg.Split(' ', 4);
+                    Inspect(set[0], set[1], set[2], set[3]);
+                    break;
                 case "type":
                     int gap = arg.IndexOf(' ');
                     Type(gap < 0 ? arg : arg.Substring(0, gap), gap < 0 ? "" : arg.Substring(gap + 1));
@@ -75,7 +87,7 @@ namespace Player
                 case "quit":
                     return false;
                 default:
-                    Console.WriteLine("unknown command: " + verb + " (frames N, wait S, click PATH, hold S PATH, tap X Y, drag PATH PATH, type PATH TEXT, tree, quit)");
+                    Console.WriteLine("unknown command: " + verb + " (frames N, wait S, click PATH, hold S PATH, tap X Y, rtap X Y, drag PATH PATH, type PATH TEXT, gui PATH LABEL, inspect PATH COMPONENT FIELD VALUE, tree, quit)");
                     break;
             }
             return true;
@@ -162,6 +174,47 @@ namespace Player
             EngineHost.Frames(2, FrameTime);
         }
 
+        /// <summary>A right-button press at a point of the screen (pixels from the bottom left) for a frame; no UI events
+        /// (the editor tools paint with it).</summary>
+        public static void RightTap(Vector3 screen)
+        {
+            Input.SetMousePosition(screen);
+            Input.SetMouseButton(1, true);
+            EngineHost.Frames(1, FrameTime);
+            Input.SetMouseButton(1, false);
+            EngineHost.Frames(1, FrameTime);
+        }
+
+        /// <summary>Presses the button labelled LABEL that the OnGUI of the object at PATH draws; a frame runs.</summary>
+        public static void PressGui(string path, string label)
+        {
+            GameObject target = Find(path);
+            if (target == null)
+            {
+                Console.WriteLine("gui: no active object at " + path);
+                return;
+            }
+            GUI.Press(target, label);
+            EngineHost.Frames(1, FrameTime);
+        }
+
+        /// <summary>Sets a field (private serialized ones too) of a component of the object at PATH, as the editor's
+        /// inspector does while the game runs; the value is read as the field's type (bool, number, text).</summary>
+        public static void Inspect(string path, string component, string field, string value)
+        {
+            GameObject target = Find(path);
+            Component c = target != null ? target.GetComponent(component) : null;
+            System.Reflection.FieldInfo f = null;
+            for (Type t = c?.GetType(); f == null && t != null; t = t.BaseType)
+                f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            if (f == null)
+            {
+                Console.WriteLine("inspect: no field " + component + "." + field + " at " + path);
+                return;
+            }
+            f.SetValue(c, Convert.ChangeType(value, f.FieldType, CultureInfo.InvariantCulture));
+        }
+
         /// <summary>A drag with the mouse from the active object at FROM to the one at TO, over a few frames: the mouse
         /// button is held while the pointer moves; FROM's UI drag handlers (or else the full-screen UI under the pointer)
         /// get the pointer and drag events.</summary>
@@ -244,11 +297,18 @@ namespace Player
         }
 
         /// <summary>Types TEXT into the input field at PATH: the field takes the focus, each character goes through the
-        /// field's check (onValidateInput) and the edit ends (onEndEdit).</summary>
+        /// field's check (onValidateInput) and the edit ends (onEndEdit). On an object without one, TEXT replaces the text
+        /// of the first text field its OnGUI draws.</summary>
         public static void Type(string path, string text)
         {
             GameObject target = Find(path);
             InputField field = target != null ? target.GetComponent<InputField>() : null;
+            if (field == null && target != null)
+            {
+                GUI.Type(target, text);
+                EngineHost.Frames(1, FrameTime);
+                return;
+            }
             if (field == null)
             {
                 Console.WriteLine("type: no active input field at " + path);

@@ -14,13 +14,16 @@ namespace Game.Tests
     /// </summary>
     internal sealed class GameRun : IDisposable
     {
+        /// <summary>The runs' folders of this test process, removed when it ends.</summary>
+        private static readonly string Root = CreateRoot();
+
         public readonly string Dir;
         public readonly int Port;
         private RunningServer _server;
 
         public GameRun(string dir = null, bool withServer = true)
         {
-            Dir = dir ?? Path.Combine(Path.GetTempPath(), "gamerun-" + Guid.NewGuid().ToString("N"));
+            Dir = dir ?? Path.Combine(Root, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Dir);
             Port = FreePort();
             Environment.SetEnvironmentVariable("GAME_SAVEDATA", Path.Combine(Dir, "save"));
@@ -116,6 +119,22 @@ namespace Game.Tests
         {
             StopServer();
             EngineHost.Reset();
+        }
+
+        private static string CreateRoot()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "gamerun-" + Environment.ProcessId);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+            {
+                try
+                {
+                    Directory.Delete(root, true);
+                }
+                catch (IOException)
+                {
+                }
+            };
+            return root;
         }
 
         internal static int FreePort()
