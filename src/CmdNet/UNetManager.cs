@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using theGame;
 using UnityEngine;
@@ -8,8 +9,9 @@ namespace CmdNet
 {
     /// <summary>
     /// The network side of a PvP match. A match for one player (a bot game) is a host on its own. For two players it
-    /// joins the open match of the same name listed in the Matchmaker, or hosts one and lists it there. The match
-    /// starts (OnActionStartGame) when the host has all its players, or when a client is in.
+    /// joins the open match of the same name listed in the Matchmaker (on the game server) and connects to its host, or
+    /// hosts one and lists it there. The match starts (OnActionStartGame) when the host has all its players, or when a
+    /// client is in. The host listens on networkPort, or on the port the setting GAME_UNET_PORT gives.
     /// </summary>
     public class UNetManager : NetworkManager
     {
@@ -19,6 +21,9 @@ namespace CmdNet
         private readonly Dictionary<int, UNetPlayer> _players = new Dictionary<int, UNetPlayer>();
         private bool _started;
         private bool _listed;
+        private int _search;
+
+        public const float LostPeerDelay = 3f;
 
         public UnityAction OnActionStartGame;
 
@@ -42,7 +47,14 @@ namespace CmdNet
             StopMatch();
             MaxPlayers = maxPlayers;
             Mission = mission;
+            string port = Environment.GetEnvironmentVariable("GAME_UNET_PORT");
+            if (!string.IsNullOrEmpty(port))
+            {
+                networkPort = int.Parse(port);
+            }
 
+            // A bot game takes nobody from outside.
+            NetworkServer.dontListen = maxPlayers < 2;
             if (maxPlayers < 2)
             {
                 NetRole = UNetRole.Host;
@@ -51,26 +63,37 @@ namespace CmdNet
             }
 
             string matchName = Startup.PreficsUnet + matchFilter;
-            Matchmaker.Listing listing = Matchmaker.Instance.Find(matchName);
-            if (listing != null)
+            int search = _search;
+            Matchmaker.Instance.Join(matchName, listing =>
             {
-                NetRole = UNetRole.Client;
-                networkAddress = listing.Address;
-                networkPort = listing.Port;
-                StartClient();
-                return;
-            }
+                // The search was stopped or started again meanwhile.
+                if (search != _search)
+                {
+                    return;
+                }
 
-            NetRole = UNetRole.Host;
-            if (StartHost() != null)
-            {
-                Matchmaker.Instance.List(matchName, networkAddress, networkPort);
-                _listed = true;
-            }
+                if (listing != null)
+                {
+                    NetRole = UNetRole.Client;
+                    networkAddress = listing.address;
+                    networkPort = listing.port;
+                    StartClient();
+                    return;
+                }
+
+                NetRole = UNetRole.Host;
+                if (StartHost() != null)
+                {
+                    Matchmaker.Instance.List(matchName, networkAddress, networkPort);
+                    _listed = true;
+                }
+            });
         }
 
         public void StopMatch()
         {
+            _search++;
+            CancelInvoke("LostPeer");
             Unlist();
             if (NetRole == UNetRole.Host)
             {
@@ -121,7 +144,7 @@ namespace CmdNet
         {
             if (_players.Remove(conn.connectionId) && _started)
             {
-                LostPeer();
+                Invoke("LostPeer", LostPeerDelay);
             }
         }
 
@@ -139,7 +162,7 @@ namespace CmdNet
             base.OnClientDisconnect(conn);
             if (NetRole == UNetRole.Client && _started)
             {
-                LostPeer();
+                Invoke("LostPeer", LostPeerDelay);
             }
         }
 
@@ -154,7 +177,9 @@ namespace CmdNet
         }
 
         /// <summary>
-        /// The other side left a match under way: the login service's listeners (the battle screen) are told.
+        /// The other side left a match under way: the login service's listeners (the battle screen) are told, after
+        /// <see cref="LostPeerDelay"/> seconds, unless this side leaves the match meanwhile: a side that shows the
+        /// result leaves at once, and the other, a moment behind, then shows its own.
         /// </summary>
         private void LostPeer()
         {

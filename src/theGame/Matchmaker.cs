@@ -1,51 +1,65 @@
+using System;
 using System.Collections.Generic;
+using CmdNet;
 using UnityEngine;
+using UnityEngine.Events;
 
 namespace theGame
 {
     /// <summary>
-    /// The directory of open PvP matches: a host lists its match under a name, a player looking for that name finds
-    /// it and joins. A listing lives while its host keeps it fresh (DoUpdate) and goes with Disconnect; one the host
-    /// stopped refreshing is skipped after <see cref="ListingTimeout"/> seconds. The directory is held in this
-    /// process.
+    /// The directory of open PvP matches, kept by the game server: a host lists its match under a name, a player
+    /// looking for that name joins it (and so takes it off the list). A listing lives while its host keeps it fresh
+    /// (DoUpdate, every <see cref="RefreshTime"/> seconds) and goes with Disconnect.
     /// </summary>
     public class Matchmaker
     {
-        public const float ListingTimeout = 30f;
+        public const float RefreshTime = 5f;
 
         private static readonly Matchmaker _instance = new Matchmaker();
 
-        private readonly List<Listing> _listings = new List<Listing>();
-        private Listing _own;
+        private int _ownId;
+        private bool _listing;
+        private float _refreshed;
 
         public static Matchmaker Instance
         {
             get { return _instance; }
         }
 
+        /// <summary>An open match: its name and where its host listens.</summary>
+        [Serializable]
         public class Listing
         {
-            public string Name;
-            public string Address;
-            public int Port;
-            public float Seen;
+            public int id;
+            public string name;
+            public string address;
+            public int port;
+        }
+
+        [Serializable]
+        private class ListingList
+        {
+            public List<Listing> matches = new List<Listing>();
         }
 
         /// <summary>
-        /// The freshest open match listed under the name, or null.
+        /// Joins the freshest open match listed under the name; done gets it, or null when none is open (or the server
+        /// does not answer).
         /// </summary>
-        public Listing Find(string name)
+        public void Join(string name, UnityAction<Listing> done)
         {
-            Listing found = null;
-            foreach (Listing listing in _listings)
+            Net.Send("GET", "/matches?name=" + Uri.EscapeDataString(name), null, true, true, text =>
             {
-                if (listing.Name == name && Time.realtimeSinceStartup - listing.Seen <= ListingTimeout &&
-                    (found == null || listing.Seen > found.Seen))
+                List<Listing> open = JsonUtility.FromJson<ListingList>(text).matches;
+                if (open.Count == 0)
                 {
-                    found = listing;
+                    done(null);
+                    return;
                 }
-            }
-            return found;
+
+                Net.Send("POST", "/matches/join", JsonUtility.ToJson(new NetIntValue { value = open[0].id }), true, true,
+                    joined => done(JsonUtility.FromJson<Listing>(joined)), err => done(null));
+            }, err => done(null));
         }
 
         /// <summary>
@@ -54,8 +68,22 @@ namespace theGame
         public void List(string name, string address, int port)
         {
             Disconnect();
-            _own = new Listing { Name = name, Address = address, Port = port, Seen = Time.realtimeSinceStartup };
-            _listings.Add(_own);
+            _listing = true;
+            _refreshed = Time.realtimeSinceStartup;
+            Listing listing = new Listing { name = name, address = address, port = port };
+            Net.Send("POST", "/matches", JsonUtility.ToJson(listing), true, true, text =>
+            {
+                int id = JsonUtility.FromJson<Listing>(text).id;
+                if (_listing)
+                {
+                    _ownId = id;
+                }
+                else
+                {
+                    // Taken off before the server answered.
+                    Leave(id);
+                }
+            }, null);
         }
 
         /// <summary>
@@ -63,9 +91,10 @@ namespace theGame
         /// </summary>
         public void DoUpdate()
         {
-            if (_own != null)
+            if (_ownId != 0 && Time.realtimeSinceStartup - _refreshed >= RefreshTime)
             {
-                _own.Seen = Time.realtimeSinceStartup;
+                _refreshed = Time.realtimeSinceStartup;
+                Net.Send("POST", "/matches/update", JsonUtility.ToJson(new NetIntValue { value = _ownId }), true, true, null, null);
             }
         }
 
@@ -74,11 +103,17 @@ namespace theGame
         /// </summary>
         public void Disconnect()
         {
-            if (_own != null)
+            _listing = false;
+            if (_ownId != 0)
             {
-                _listings.Remove(_own);
-                _own = null;
+                Leave(_ownId);
+                _ownId = 0;
             }
+        }
+
+        private static void Leave(int id)
+        {
+            Net.Send("POST", "/matches/leave", JsonUtility.ToJson(new NetIntValue { value = id }), true, true, null, null);
         }
     }
 }

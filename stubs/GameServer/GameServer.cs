@@ -4,6 +4,7 @@
 // (default ./serverdata), analytics batches logged to standard output and to analytics.log there. Settings: GAME_SERVER_CLIENT_VERSION (latestClientVersion, default 11),
 // GAME_SERVER_SEASON_DAYS (length of a season, default 7). Beside it runs the TCP side (TcpServer.cs: matchmaking and
 // combat relay) on 127.0.0.1:<GAME_TCP_PORT, default 33000>; both start and stop together.
+// It also keeps the PvP matches waiting for a player (/matches: list by name, create, join, refresh, leave).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -86,7 +87,9 @@ namespace GameServer
         private readonly int _seasonCount;
         private readonly Dictionary<int, UserRecord> _users = new Dictionary<int, UserRecord>();
         private readonly TcpServer _tcp;
+        private readonly List<MatchRecord> _matches = new List<MatchRecord>();
         private int _lastUserId;
+        private int _lastMatchId;
 
         internal RunningServer(int port, string dataDir, string staticsPath, int tcpPort)
         {
@@ -251,6 +254,27 @@ namespace GameServer
                     _users.Remove(user.UserId);
                     File.Delete(UserFile(user.UserId));
                     return "{}";
+                case "GET /matches":
+                    string name = request.QueryString["name"] ?? string.Empty;
+                    return Json(new { matches = OpenMatches().Where(m => m.name == name).OrderByDescending(m => m.Seen) });
+                case "POST /matches":
+                    MatchRecord match = JsonSerializer.Deserialize<MatchRecord>(body);
+                    match.id = ++_lastMatchId;
+                    match.Seen = DateTime.UtcNow;
+                    _matches.Add(match);
+                    return Json(match);
+                case "POST /matches/join":
+                    // The match is the joiner's: nobody else finds it.
+                    MatchRecord joined = OpenMatches().FirstOrDefault(m => m.id == Value(body).GetInt32()) ?? throw new HttpError(404, "no such open match");
+                    _matches.Remove(joined);
+                    return Json(joined);
+                case "POST /matches/update":
+                    MatchRecord kept = _matches.FirstOrDefault(m => m.id == Value(body).GetInt32()) ?? throw new HttpError(404, "no such open match");
+                    kept.Seen = DateTime.UtcNow;
+                    return "{}";
+                case "POST /matches/leave":
+                    _matches.RemoveAll(m => m.id == Value(body).GetInt32());
+                    return "{}";
                 case "GET /rating":
                     return Table(user, _users.Values, u => u.Rating, -1);
                 case "GET /rating/season":
@@ -263,6 +287,24 @@ namespace GameServer
 
             Save(user);
             return "{}";
+        }
+
+        /// <summary>A PvP match waiting for a player: its name (the game's filter) and where its host listens.</summary>
+        private sealed class MatchRecord
+        {
+            public int id { get; set; }
+            public string name { get; set; }
+            public string address { get; set; }
+            public int port { get; set; }
+            [System.Text.Json.Serialization.JsonIgnore]
+            public DateTime Seen { get; set; }
+        }
+
+        /// <summary>The listed matches whose hosts refreshed them within the last 30 seconds; the others are dropped.</summary>
+        private List<MatchRecord> OpenMatches()
+        {
+            _matches.RemoveAll(m => DateTime.UtcNow - m.Seen > TimeSpan.FromSeconds(30));
+            return _matches;
         }
 
         /// <summary>Finds the user of this device and mode, or makes one; every sign-in gives a new token.</summary>

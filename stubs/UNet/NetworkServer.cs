@@ -5,8 +5,8 @@ using System.Collections.ObjectModel;
 namespace UnityEngine.Networking
 {
     /// <summary>
-    /// The server: it takes connections on a port, hands their messages to its handlers and spawns objects on the
-    /// clients. One per process.
+    /// The server: it takes connections on a port (from this process and, over TCP on 127.0.0.1, from others), hands
+    /// their messages to its handlers and spawns objects on the clients. One per process.
     /// </summary>
     public static class NetworkServer
     {
@@ -20,6 +20,9 @@ namespace UnityEngine.Networking
 
         public static int listenPort { get; private set; }
 
+        /// <summary>When set, the server takes no connections from other processes (a host playing alone).</summary>
+        public static bool dontListen { get; set; }
+
         public static ReadOnlyCollection<NetworkConnection> connections
         {
             get { return _connections.AsReadOnly(); }
@@ -32,9 +35,10 @@ namespace UnityEngine.Networking
                 Debug.LogError("NetworkServer: already listening on port " + listenPort);
                 return false;
             }
+            if (!Transport.Listen(serverPort))
+                return false;
             active = true;
             listenPort = serverPort;
-            Transport.Listen(serverPort);
             return true;
         }
 
