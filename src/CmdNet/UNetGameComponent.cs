@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using theGame;
 using UnityEngine;
 using UnityEngine.Events;
@@ -52,6 +53,12 @@ namespace CmdNet
 
         private UNetGameService _gameService;
         private bool _started;
+        private bool _fieldUp;
+
+        /// <summary>
+        /// The match's messages that came before this side's match screen took its field, in the order they came.
+        /// </summary>
+        private readonly List<KeyValuePair<string, string>> _early = new List<KeyValuePair<string, string>>();
 
         public void SetGameService(UNetGameService gameService)
         {
@@ -67,6 +74,26 @@ namespace CmdNet
                 _started = true;
                 Setup(new UNetStartGameModel { GameRole = (int)UNetRole.Host, NameLevel = GetManager().Mission }, null, true);
             }
+
+            if (_early.Count > 0 && IsFieldUp())
+            {
+                KeyValuePair<string, string>[] early = _early.ToArray();
+                _early.Clear();
+                foreach (KeyValuePair<string, string> message in early)
+                {
+                    Handle(message.Key, message.Value);
+                }
+            }
+        }
+
+        /// <summary>
+        /// True once the match screen has been shown: it hands its field to UnetCombatComponent as it shows, and
+        /// the board's messages are dropped before that.
+        /// </summary>
+        private bool IsFieldUp()
+        {
+            _fieldUp = _fieldUp || ScreenManager.CurManager != null && ScreenManager.CurManager.CurScreen is Combat.GameWndPvP;
+            return _fieldUp;
         }
 
         /// <summary>
@@ -135,14 +162,29 @@ namespace CmdNet
                 return;
             }
 
+            if (typeMsg == MsgPlayer)
+            {
+                OnPlayer(JsonUtility.FromJson<UNetPlayerDataModel>(msg));
+            }
+            else if (typeMsg == MsgStart)
+            {
+                OnStart(JsonUtility.FromJson<StartMessage>(msg));
+            }
+            else if (_early.Count > 0 || !IsFieldUp())
+            {
+                // The peer's match screen came up first: its messages wait for this side's.
+                _early.Add(new KeyValuePair<string, string>(typeMsg, msg));
+            }
+            else
+            {
+                Handle(typeMsg, msg);
+            }
+        }
+
+        private void Handle(string typeMsg, string msg)
+        {
             switch (typeMsg)
             {
-                case MsgPlayer:
-                    OnPlayer(JsonUtility.FromJson<UNetPlayerDataModel>(msg));
-                    break;
-                case MsgStart:
-                    OnStart(JsonUtility.FromJson<StartMessage>(msg));
-                    break;
                 case MsgInitStoneField:
                     Raise(OnActionInitStoneFieldResp, msg);
                     break;

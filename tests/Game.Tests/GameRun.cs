@@ -42,6 +42,8 @@ namespace Game.Tests
             FarmContext.MoveObj = null;
             FarmContext.ThingsMoveDisabled = false;
             ScreenManager.ValidTouch = null;
+            if (utils.Lang.Instance != null)
+                utils.Lang.Instance.SetLang(SystemLanguage.English);
             ScreenManager.StartupScreen = null;
             TutorHideUi.HidedElements.Clear();
             Animal.onClick = null;

@@ -19,10 +19,74 @@ namespace Game.Tests
     public class UNetPvpTests
     {
         private const string Game = "Canvas/gamePvP";
+        private const string LostConnection = "Canvas/lost_connection(Clone)";
         private static readonly string[] Results = { "win", "win_no_chest", "lose", "draw" };
 
         [Fact]
         public void TwoPlayersFindEachOtherPlayTheSameBoardTurnByTurnAndGetOppositeResults()
+        {
+            Match((run, client) =>
+            {
+                // Each turn begins on the same board on both sides, and both agree whose turn it is.
+                List<char> turns = new List<char>();
+                int still = 0;
+                Func<bool> over = () => GameObject.Find("Canvas/pvp_end") != null;
+                while (turns.Count < 100 && !over())
+                {
+                    Assert.True(Run(run, client, () => over() || (still = Field().IsStatic() ? still + 1 : 0) >= 15 &&
+                        (Panel("player").IsMyTurn() || Panel("enemy").IsMyTurn()), 40 * 30));
+                    if (over())
+                        break;
+                    bool mine = Panel("player").IsMyTurn();
+                    string[] seen = client.Tree(run);
+                    Assert.Equal(Board(Player.Program.Tree().Split('\n')), Board(seen));
+                    Assert.Equal(!mine, Label(seen, "player", "txt_timer") != "");
+                    turns.Add(mine ? 'H' : 'C');
+                    KeyValuePair<StoneCellPvP, List<StoneCellPvP>> move = Field().GetTipsForBot().Where(t => t.Value.Count > 1)
+                        .OrderByDescending(t => t.Value.Count).First();
+                    StoneCellPvP to = move.Value[move.Value.Count - 1];
+                    if (mine)
+                        Move(move.Key, to);
+                    else
+                        client.Send("drag " + Game + "/stones/" + move.Key.name + " " + Game + "/stones/" + to.name);
+                    Assert.True(Run(run, client, () => !Field().IsStatic() || over(), 10 * 30));
+                }
+                File.WriteAllText("/tmp/unet2/turns.txt", new string(turns.ToArray()) + " over " + over() + " t " + Time.time); // DEBUG
+                Assert.Contains('H', turns);
+                Assert.Contains('C', turns);
+
+                // Each side shows the result from its own side, a win on one being a loss on the other, and the link
+                // that goes with the end is no lost connection to either.
+                string mineResult = Results.Single(w => GameObject.Find("Canvas/pvp_end/" + w) != null);
+                string[] end = null;
+                Assert.True(Run(run, client, () => Results.Any(w => (end = client.Tree(run)).Contains("    " + w)), 90));
+                string theirs = Results.Single(w => end.Contains("    " + w));
+                Assert.Equal(mineResult == "draw" ? "draw" : mineResult == "lose" ? "win" : "lose", theirs.Replace("win_no_chest", "win"));
+                client.Send("wait " + (CmdNet.UNetManager.LostPeerDelay + 1));
+                run.RunUntil(() => false, (int)(CmdNet.UNetManager.LostPeerDelay + 1) * 30);
+                Assert.Null(GameObject.Find(LostConnection));
+                Assert.DoesNotContain("  lost_connection(Clone)", client.Tree(run));
+            });
+        }
+
+        [Fact]
+        public void WhenTheClientGoesMidMatchTheHostsMatchEndsWithTheLostConnectionNoticeAndGoesBackToTheFarm()
+        {
+            Match((run, client) =>
+            {
+                Assert.True(Run(run, client, () => Panel("player").IsMyTurn() || Panel("enemy").IsMyTurn()));
+                client.Dispose();
+                Assert.True(run.RunUntil(() => GameObject.Find(LostConnection) != null, (int)(CmdNet.UNetManager.LostPeerDelay + 1) * 30));
+                run.Click(LostConnection + "/btn_ok");
+                Assert.True(run.RunUntil(() => run.Scene == "farm"));
+            });
+        }
+
+        /// <summary>
+        /// Two users ready for PvP on one server: the host, this test's game, starts its search first and lists its
+        /// match; the client, in its own process, joins it. Plays the match once both sides have it on screen.
+        /// </summary>
+        private static void Match(Action<GameRun, Peer> play)
         {
             string clientDir = ReadyUser(null);
             string hostDir = ReadyUser(Path.Combine(clientDir, "server"));
@@ -56,41 +120,7 @@ namespace Game.Tests
                         return manager().GetUNetPlayers().Count == 2;
                     }, 20 * 30));
                     Assert.True(Run(run, client, () => run.Scene == "m3_pvp" && GameObject.Find(Game) != null));
-
-                    // Each turn begins on the same board on both sides, and both agree whose turn it is.
-                    List<char> turns = new List<char>();
-                    int still = 0;
-                    Func<bool> over = () => GameObject.Find("Canvas/pvp_end") != null;
-                    while (turns.Count < 100 && !over())
-                    {
-                        Assert.True(Run(run, client, () => over() || (still = Field().IsStatic() ? still + 1 : 0) >= 15 &&
-                            (Panel("player").IsMyTurn() || Panel("enemy").IsMyTurn()), 40 * 30));
-                        if (over())
-                            break;
-                        bool mine = Panel("player").IsMyTurn();
-                        string[] seen = client.Tree(run);
-                        Assert.Equal(Board(Player.Program.Tree().Split('\n')), Board(seen));
-                        Assert.Equal(!mine, Label(seen, "player", "txt_timer") != "");
-                        turns.Add(mine ? 'H' : 'C');
-                        KeyValuePair<StoneCellPvP, List<StoneCellPvP>> move = Field().GetTipsForBot().Where(t => t.Value.Count > 1)
-                            .OrderByDescending(t => t.Value.Count).First();
-                        StoneCellPvP to = move.Value[move.Value.Count - 1];
-                        if (mine)
-                            Move(move.Key, to);
-                        else
-                            client.Send("drag " + Game + "/stones/" + move.Key.name + " " + Game + "/stones/" + to.name);
-                        Assert.True(Run(run, client, () => !Field().IsStatic() || over(), 10 * 30));
-                    }
-                    File.WriteAllText("/tmp/unet2/turns.txt", new string(turns.ToArray()) + " over " + over() + " t " + Time.time); // DEBUG
-                    Assert.Contains('H', turns);
-                    Assert.Contains('C', turns);
-
-                    // Each side shows the result from its own side: a win on one is a loss on the other.
-                    string mineResult = Results.Single(w => GameObject.Find("Canvas/pvp_end/" + w) != null);
-                    string[] end = null;
-                    Assert.True(Run(run, client, () => Results.Any(w => (end = client.Tree(run)).Contains("    " + w)), 90));
-                    string theirs = Results.Single(w => end.Contains("    " + w));
-                    Assert.Equal(mineResult == "draw" ? "draw" : mineResult == "lose" ? "win" : "lose", theirs.Replace("win_no_chest", "win"));
+                    play(run, client);
                 }
             }
             finally
@@ -178,6 +208,7 @@ namespace Game.Tests
             private readonly Process _process;
             private readonly List<string> _lines = new List<string>();
             private int _marks;
+            private bool _gone;
             private readonly List<string> _all = new List<string>(); // DEBUG
 
             /// <summary>The host's clock up to which the client has been given waits.</summary>
@@ -242,14 +273,14 @@ namespace Game.Tests
                 }
             }
 
+            /// <summary>Ends the player at once, as a closed game.</summary>
             public void Dispose()
             {
-                if (!_process.HasExited)
-                {
-                    Send("quit");
-                    if (!_process.WaitForExit(3000))
-                        _process.Kill();
-                }
+                if (_gone)
+                    return;
+                _gone = true;
+                _process.Kill();
+                _process.WaitForExit();
                 _process.Dispose();
                 lock (_all) File.WriteAllLines("/tmp/unet2/client.log", _all); // DEBUG
             }
