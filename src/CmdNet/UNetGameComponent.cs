@@ -51,14 +51,21 @@ namespace CmdNet
         public UnityAction<UnetChangeColorStoneModel> OnActionChangeColorResp;
         public UnityAction OnRequestFieldResp;
 
+        /// <summary>
+        /// How long the board stays still, all the moves before it replayed, before a turn switch is applied.
+        /// </summary>
+        private const float StillTime = 0.25f;
+
         private UNetGameService _gameService;
         private bool _started;
-        private bool _fieldUp;
+        private Combat.StoneFieldPvP _field;
+        private float _still;
 
         /// <summary>
-        /// The match's messages that came before this side's match screen took its field, in the order they came.
+        /// The match's messages held back, in the order they came: all of them till this side's match screen has
+        /// taken its field (the board drops them before that), and from a turn switch on till the board is still.
         /// </summary>
-        private readonly List<KeyValuePair<string, string>> _early = new List<KeyValuePair<string, string>>();
+        private readonly List<KeyValuePair<string, string>> _held = new List<KeyValuePair<string, string>>();
 
         public void SetGameService(UNetGameService gameService)
         {
@@ -75,25 +82,32 @@ namespace CmdNet
                 Setup(new UNetStartGameModel { GameRole = (int)UNetRole.Host, NameLevel = GetManager().Mission }, null, true);
             }
 
-            if (_early.Count > 0 && IsFieldUp())
+            if (!IsFieldUp())
             {
-                KeyValuePair<string, string>[] early = _early.ToArray();
-                _early.Clear();
-                foreach (KeyValuePair<string, string> message in early)
-                {
-                    Handle(message.Key, message.Value);
-                }
+                return;
+            }
+
+            // A client replays the host's moves after they come; the turn switch that follows them waits till the
+            // board is still, so their pieces count for the side that moved.
+            _still = _field.IsStatic() ? _still + Time.deltaTime : 0f;
+            while (_held.Count > 0 && (_held[0].Key != MsgSwitchMove || _still >= StillTime))
+            {
+                KeyValuePair<string, string> message = _held[0];
+                _held.RemoveAt(0);
+                Handle(message.Key, message.Value);
             }
         }
 
         /// <summary>
-        /// True once the match screen has been shown: it hands its field to UnetCombatComponent as it shows, and
-        /// the board's messages are dropped before that.
+        /// True once the match screen has been shown: it hands its field to UnetCombatComponent as it shows.
         /// </summary>
         private bool IsFieldUp()
         {
-            _fieldUp = _fieldUp || ScreenManager.CurManager != null && ScreenManager.CurManager.CurScreen is Combat.GameWndPvP;
-            return _fieldUp;
+            if (_field == null && ScreenManager.CurManager != null && ScreenManager.CurManager.CurScreen is Combat.GameWndPvP)
+            {
+                _field = ScreenManager.CurManager.CurScreen.GetComponentInChildren<Combat.StoneFieldPvP>();
+            }
+            return _field != null;
         }
 
         /// <summary>
@@ -170,10 +184,9 @@ namespace CmdNet
             {
                 OnStart(JsonUtility.FromJson<StartMessage>(msg));
             }
-            else if (_early.Count > 0 || !IsFieldUp())
+            else if (_held.Count > 0 || typeMsg == MsgSwitchMove || !IsFieldUp())
             {
-                // The peer's match screen came up first: its messages wait for this side's.
-                _early.Add(new KeyValuePair<string, string>(typeMsg, msg));
+                _held.Add(new KeyValuePair<string, string>(typeMsg, msg));
             }
             else
             {
@@ -183,6 +196,7 @@ namespace CmdNet
 
         private void Handle(string typeMsg, string msg)
         {
+            _still = 0f;
             switch (typeMsg)
             {
                 case MsgInitStoneField:

@@ -37,21 +37,28 @@ namespace Game.Tests
                         (Panel("player").IsMyTurn() || Panel("enemy").IsMyTurn()), 40 * 30));
                     if (over())
                         break;
+                    // The host makes the first move at once, maybe before the client's board is up.
                     bool mine = Panel("player").IsMyTurn();
-                    string[] seen = client.Tree(run);
-                    Assert.Equal(Board(Player.Program.Tree().Split('\n')), Board(seen));
-                    Assert.Equal(!mine, Label(seen, "player", "txt_timer") != "");
+                    if (turns.Count > 0)
+                    {
+                        string[] seen = null;
+                        Assert.True(Run(run, client, () => Label(seen = client.Tree(run), "player", "txt_timer") != "" == !mine, 10));
+                        Assert.Equal(Board(Player.Program.Tree().Split('\n')), Board(seen));
+                    }
                     turns.Add(mine ? 'H' : 'C');
+                    // The longest match, but a plain one first (a bomb gives one more move).
                     KeyValuePair<StoneCellPvP, List<StoneCellPvP>> move = Field().GetTipsForBot().Where(t => t.Value.Count > 1)
-                        .OrderByDescending(t => t.Value.Count).First();
+                        .OrderByDescending(t => turns.Count == 1 ? -t.Value.Count : t.Value.Count).First();
                     StoneCellPvP to = move.Value[move.Value.Count - 1];
                     if (mine)
                         Move(move.Key, to);
                     else
                         client.Send("drag " + Game + "/stones/" + move.Key.name + " " + Game + "/stones/" + to.name);
                     Assert.True(Run(run, client, () => !Field().IsStatic() || over(), 10 * 30));
+                    // The client lags behind the first move: the move and the turn switch after it reach it at once.
+                    if (turns.Count == 1)
+                        Assert.True(run.RunUntil(() => (still = Field().IsStatic() ? still + 1 : 0) >= 15));
                 }
-                File.WriteAllText("/tmp/unet2/turns.txt", new string(turns.ToArray()) + " over " + over() + " t " + Time.time); // DEBUG
                 Assert.Contains('H', turns);
                 Assert.Contains('C', turns);
 
@@ -62,6 +69,8 @@ namespace Game.Tests
                 Assert.True(Run(run, client, () => Results.Any(w => (end = client.Tree(run)).Contains("    " + w)), 90));
                 string theirs = Results.Single(w => end.Contains("    " + w));
                 Assert.Equal(mineResult == "draw" ? "draw" : mineResult == "lose" ? "win" : "lose", theirs.Replace("win_no_chest", "win"));
+                string[] here = Player.Program.Tree().Split('\n');
+                Assert.Equal(Goals(here, "player") + Goals(here, "enemy"), Goals(end, "enemy") + Goals(end, "player"));
                 client.Send("wait " + (CmdNet.UNetManager.LostPeerDelay + 1));
                 run.RunUntil(() => false, (int)(CmdNet.UNetManager.LostPeerDelay + 1) * 30);
                 Assert.Null(GameObject.Find(LostConnection));
@@ -88,8 +97,8 @@ namespace Game.Tests
         /// </summary>
         private static void Match(Action<GameRun, Peer> play)
         {
-            string clientDir = ReadyUser(null);
-            string hostDir = ReadyUser(Path.Combine(clientDir, "server"));
+            string clientDir = ReadyUser(null, null);
+            string hostDir = ReadyUser(Path.Combine(clientDir, "host"), Path.Combine(clientDir, "server"));
             string port = Environment.GetEnvironmentVariable("GAME_UNET_PORT");
             Environment.SetEnvironmentVariable("GAME_UNET_PORT", GameRun.FreePort().ToString());
             try
@@ -130,16 +139,17 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A user past the farm's and the PvP tutorials, signed in once on a server that knows the users of the server
-        /// folder given; returns the folder of its save and its server.
+        /// A user past the farm's and the PvP tutorials, signed in once in the run folder given (a new one for null) on
+        /// a server that knows the users of the server folder given; returns the run folder.
         /// </summary>
-        private static string ReadyUser(string serverFrom)
+        private static string ReadyUser(string dir, string serverFrom)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "gamerun-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(dir, "server"));
             if (serverFrom != null)
+            {
+                Directory.CreateDirectory(Path.Combine(dir, "server"));
                 foreach (string file in Directory.GetFiles(serverFrom, "user_*.json"))
                     File.Copy(file, Path.Combine(dir, "server", Path.GetFileName(file)));
+            }
             using (GameRun first = new GameRun(dir))
             {
                 Assert.True(first.SignIn());
@@ -147,8 +157,8 @@ namespace Game.Tests
                 DataStorage.User.IsPVPTutorialEnable = false;
                 DataStorage.User.SaveGame();
                 first.RunUntil(() => false, 60);
+                return first.Dir;
             }
-            return dir;
         }
 
         /// <summary>Runs the host's frames, keeping the client busy, until the condition holds.</summary>
@@ -167,6 +177,13 @@ namespace Game.Tests
             int at = Array.IndexOf(tree, "    stones");
             return string.Join(" ", tree.Skip(at + 1).TakeWhile(l => l.StartsWith("     "))
                 .Where(l => l.StartsWith("      cell[") || l.Contains("(Clone)")).Select(l => l.Trim()));
+        }
+
+        /// <summary>A side's goal counters in a tree printout, "done/needed".</summary>
+        private static string Goals(string[] tree, string side)
+        {
+            return string.Join(" ", tree.SkipWhile(l => l != "    " + side).Skip(1).TakeWhile(l => l.StartsWith("     "))
+                .Where(l => l.Contains("txt_col")).Select(l => l.Substring(l.IndexOf('"'))));
         }
 
         /// <summary>The text of a label in a side's panel of a tree printout.</summary>
@@ -209,7 +226,6 @@ namespace Game.Tests
             private readonly List<string> _lines = new List<string>();
             private int _marks;
             private bool _gone;
-            private readonly List<string> _all = new List<string>(); // DEBUG
 
             /// <summary>The host's clock up to which the client has been given waits.</summary>
             public float Fed = float.MaxValue;
@@ -231,7 +247,6 @@ namespace Game.Tests
                 {
                     lock (_lines)
                         _lines.Add(e.Data ?? string.Empty);
-                    lock (_all) _all.Add(e.Data ?? string.Empty); // DEBUG
                 };
                 _process.ErrorDataReceived += (sender, e) => { };
                 _process.BeginOutputReadLine();
@@ -282,7 +297,6 @@ namespace Game.Tests
                 _process.Kill();
                 _process.WaitForExit();
                 _process.Dispose();
-                lock (_all) File.WriteAllLines("/tmp/unet2/client.log", _all); // DEBUG
             }
         }
     }
