@@ -41,8 +41,12 @@ namespace Game.Tests
                     bool mine = Panel("player").IsMyTurn();
                     if (turns.Count > 0)
                     {
+                        // (A turn that ends the match may end it on the client first.)
                         string[] seen = null;
-                        Assert.True(Run(run, client, () => Label(seen = client.Tree(run), "player", "txt_timer") != "" == !mine, 10));
+                        Assert.True(Run(run, client, () => (seen = client.Tree(run)).Contains("  pvp_end") ||
+                            Label(seen, "player", "txt_timer") != "" == !mine, 10));
+                        if (seen.Contains("  pvp_end"))
+                            continue;
                         Assert.Equal(Board(Player.Program.Tree().Split('\n')), Board(seen));
                     }
                     turns.Add(mine ? 'H' : 'C');
