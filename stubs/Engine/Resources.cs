@@ -38,6 +38,14 @@ namespace UnityEngine
     public static class Resources
     {
         private static readonly Dictionary<string, Object> _cache = new Dictionary<string, Object>();
+
+        /// <summary>The project's art folders and the art type each holds: materials under "shaders/", sounds under
+        /// "SFX_Music/" (SoundManager loads its list's clips untyped).</summary>
+        private static readonly Dictionary<string, Type> ArtFolders = new Dictionary<string, Type>
+        {
+            { "shaders/", typeof(Material) },
+            { "SFX_Music/", typeof(AudioClip) }
+        };
         private static string _root;
 
         /// <summary>The folder resources are read from: the setting GAME_RESOURCES, else src/Resources above the working or program folder.</summary>
@@ -113,12 +121,11 @@ namespace UnityEngine
                 if (file != null)
                     return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
             }
-            // An untyped load names no art type: the project keeps its materials under "shaders/".
-            if (type == typeof(Object) && path.StartsWith("shaders/"))
-                return new Material { name = Path.GetFileName(path) };
-            // ... and its sounds under "SFX_Music/" (SoundManager loads its list's clips untyped).
-            if (type == typeof(Object) && path.StartsWith("SFX_Music/"))
-                return Load(path, typeof(AudioClip));
+            // An untyped load names no art type: the folder where the project keeps an art type tells it.
+            if (type == typeof(Object))
+                foreach (KeyValuePair<string, Type> folder in ArtFolders)
+                    if (path.StartsWith(folder.Key))
+                        return Load(path, folder.Value);
             return null;
         }
 

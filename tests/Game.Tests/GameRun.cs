@@ -123,6 +123,19 @@ namespace Game.Tests
             EngineHost.Reset();
         }
 
+        /// <summary>A copy of the game's resources folder, for a test whose game writes into it or reads a changed file.</summary>
+        public static string CopyResources()
+        {
+            string resources = Path.Combine(Root, Guid.NewGuid().ToString("N"), "Resources");
+            foreach (string file in Directory.GetFiles(Resources.Root, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(resources, Path.GetRelativePath(Resources.Root, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            return resources;
+        }
+
         private static string CreateRoot()
         {
             string root = Path.Combine(Path.GetTempPath(), "gamerun-" + Environment.ProcessId);

@@ -142,13 +142,7 @@ namespace Game.Tests
         public void TheEditorMakesALevelSavesItAndPlaysIt()
         {
             // The editor writes the levels into the resources folder: here a copy of it.
-            string resources = Path.Combine(Path.GetTempPath(), "editor-" + System.Guid.NewGuid().ToString("N"), "Resources");
-            foreach (string file in Directory.GetFiles(Resources.Root, "*", SearchOption.AllDirectories))
-            {
-                string copy = Path.Combine(resources, Path.GetRelativePath(Resources.Root, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
+            string resources = GameRun.CopyResources();
             System.Environment.SetEnvironmentVariable("GAME_RESOURCES", resources);
             System.Environment.SetEnvironmentVariable("GAME_IS_EDITOR", "1");
             try

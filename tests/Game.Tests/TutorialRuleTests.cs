@@ -103,13 +103,7 @@ namespace Game.Tests
         /// </summary>
         private static void WithScript(Action<JsonNode> change, Action<GameRun> test)
         {
-            string resources = Path.Combine(Path.GetTempPath(), "tutor-" + Guid.NewGuid().ToString("N"), "Resources");
-            foreach (string file in Directory.GetFiles(Resources.Root, "*", SearchOption.AllDirectories))
-            {
-                string copy = Path.Combine(resources, Path.GetRelativePath(Resources.Root, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
+            string resources = GameRun.CopyResources();
             string path = Path.Combine(resources, "db", "tutorial.json");
             JsonNode script = JsonNode.Parse(File.ReadAllText(path));
             change(script);
