@@ -64,5 +64,7 @@ class DebugWnd : GuiScreen
                     UnityEngine.SceneManagement.SceneManager.LoadScene("_Start");
                 }, null);
         }
+        else
+            base.OnBtnClick(btn, action);
     }
 }

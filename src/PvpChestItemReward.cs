@@ -41,6 +41,8 @@ public class PvpChestItemReward : MonoBehaviour
                 // Throws if the resource id is not in DataStorage.Resources.
                 var dbRes = DataStorage.Resources[ress[i].Id];
 
+                Rewards[i].gameObject.SetActive(true);
+
                 string icon,name,val;
                 icon = ress[i].Cfg.Graphics.Icon;
                 name = utils.Lang.Get(dbRes.Localized.Name);

@@ -84,10 +84,13 @@ internal class SpokenHeadWnd : GuiScreen
     }
 
     /// <summary>
-    /// Shows the finger at a world position.
+    /// Shows the finger at a world position, with the step's own tip (the bubble that SetupTips
+    /// gave) in place of an earlier step's head.
     /// </summary>
     public void SetupFinger(Vector3 pos)
     {
+        _head.gameObject.SetActive(false);
+        _hole.gameObject.SetActive(false);
         _finger.enabled = true;
         _finger.transform.position = pos;
     }

@@ -1297,11 +1297,12 @@ public class User
 
     /// <summary>
     /// Shortens or lengthens a duration by the VIP percent. Example: 1000 at 30% gives 700 when
-    /// incriment is true, and 1300 when it is false. -1 means no VIP and leaves time unchanged.
+    /// incriment is true, and 1300 when it is false. Only an active VIP shortens; -1 means no VIP
+    /// and leaves time unchanged.
     /// </summary>
     public long AddVipToTime(long time, bool incriment = true)
     {
-        if (_vipTimer == -1) return time;
+        if (_vipTimer == -1 || incriment && !IsActiveVip()) return time;
         
         // The cast truncates before the sign is applied.
         time += (long)(time * (_vipPercent / 100f)) * (incriment ? -1 : 1);

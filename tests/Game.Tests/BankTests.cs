@@ -55,6 +55,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OnlyAnActiveVipCutsTheTimeOfANewCrop()
+        {
+            using (GameRun run = OnTheFarm())
+            {
+                // Wheat grows for 60 s; VIP takes 30 % off.
+                run.Click("FarmScene/grid/soil-5");
+                run.Click("Canvas/farm/seed/btn_seed0");
+                Assert.InRange(GameObject.Find("FarmScene/grid/soil-5").GetComponent<Soil>().LeftTime(), 59, 60);
+                run.Click("Canvas/farm/top/diamond/crystal/btn_jem");
+                run.Click("Canvas/bank/tabs/tab2/vip");
+                run.Click("Canvas/bank/items/vip1/btn_buy");
+                run.Click("FarmScene/grid/soil-6");
+                run.Click("Canvas/farm/seed/btn_seed0");
+                Assert.InRange(GameObject.Find("FarmScene/grid/soil-6").GetComponent<Soil>().LeftTime(), 41, 42);
+            }
+        }
+
+        [Fact]
         public void RealMoneyPurchasesGrantNothingWithoutTheServersConfirmation()
         {
             using (GameRun run = OnTheFarm())

@@ -41,6 +41,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ATiersOddsShowAllTheirRewardLinesAfterAnotherTiersWithFewer()
+        {
+            using (GameRun run = AtTheFarm())
+            {
+                run.Click("Canvas/farm/bottom/btn_pvp");
+                run.Click(Chests + "/list/item(Clone)[2]/btn_info");
+                run.Click(Chests + "/rewards/btn_close");
+                run.Click(Chests + "/list/item(Clone)[0]/btn_info");
+                // The wooden chest's second set: gold, a sunburst and reputation.
+                Assert.Equal(new[] { true, true, true }, new[] { "res0", "res1", "res2" }.Select(r => Rewards()[1].transform.Find(r).gameObject.activeSelf));
+            }
+        }
+
+        [Fact]
         public void TheTutorialMatchStartsAtOnceAgainstTheBotAndItsHintsGoByTapsAndAMove()
         {
             using (GameRun run = AtTheFarm())
@@ -159,6 +173,12 @@ namespace Game.Tests
                 Assert.Null(GameObject.Find("Canvas/chest_reward"));
                 Assert.Null(GameObject.Find(Chest));
                 Assert.Equal(-1, chest.ChestPosition);
+
+                // Each reward set holds reputation: it reaches the season table, which the game reads again within 6 min.
+                int reputation = DataStorage.User.GetRes("reputation").Val;
+                Assert.True(reputation > 0);
+                EngineHost.Wait(361f);
+                Assert.Equal(reputation, theGame.TheGame.GetComponent<theGame.RatingManager>().GetCurrentSeasonRatingTable().currentGamer.rating);
             }
         }
 
