@@ -57,7 +57,7 @@ class AchievsWnd : GuiScreen
         Helper.ResizePool(this._pool, this._sample, 0, this.OnCreateItem);
         this.SelectTab(0);
         this.UpdateAchievCounters();
-        SoundManager.PlayBackgroundMusic(2, true);
+        Singleton<SoundManager>.instance.PlayMusic(2, true);
     }
 
     private void Update()

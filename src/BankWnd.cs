@@ -436,7 +436,7 @@ class BankWnd : GuiScreen
     {
         for (int i = 0; i < _pool.Count; i++)
         {
-            if((_pool[i].Product != null ? _pool[i].Product.Sku : _pool[i].Offer.Sku) == sku)
+            if(_pool[i].Product.Sku == sku)
             {
                 return _pool[i];
             }

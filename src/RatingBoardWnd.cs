@@ -206,8 +206,7 @@ internal class RatingBoardWnd : GuiScreen
                 rating = ratingTableModel.currentGamer.rating
             };
 
-            // Row index used to scroll to the player; the lookup depends on how jmGamerModel
-            // defines equality.
+            // Row index used to scroll to the player's own row, found by the user's id.
             var index = ratingTableModel.gamers.FindIndex(x => x.userId == DataStorage.User.UserId);
             StartCoroutine(ShowItem(index, ratingTableModel.gamers.Count));
             _picHide.gameObject.SetActive(true);

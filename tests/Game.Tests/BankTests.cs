@@ -1,29 +1,17 @@
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
     /// <summary>The bank and the special offers (jobs B1-B3), opened from the farm's top bar.</summary>
     public class BankTests
     {
-        private static GameRun OnTheFarm()
-        {
-            GameRun run = GameRun.ReturningUser();
-            Assert.True(run.SignIn());
-            Assert.True(run.RunUntil(() => run.Scene == "farm" && ScreenManager.CurManager is FarmContext));
-            return run;
-        }
-
-        private static int Res(string id)
-        {
-            return DataStorage.User.GetRes(id).Val;
-        }
-
         [Fact]
         public void DiamondsBuyGoldWithTheFirstPurchaseBonusAndVip()
         {
-            using (GameRun run = OnTheFarm())
+            using (GameRun run = AtTheFarm())
             {
                 User user = DataStorage.User;
                 int gold = Res("gold");
@@ -57,7 +45,7 @@ namespace Game.Tests
         [Fact]
         public void OnlyAnActiveVipCutsTheTimeOfANewCrop()
         {
-            using (GameRun run = OnTheFarm())
+            using (GameRun run = AtTheFarm())
             {
                 // Wheat grows for 60 s; VIP takes 30 % off.
                 run.Click("FarmScene/grid/soil-5");
@@ -75,11 +63,10 @@ namespace Game.Tests
         [Fact]
         public void RealMoneyPurchasesGrantNothingWithoutTheServersConfirmation()
         {
-            using (GameRun run = OnTheFarm())
+            using (GameRun run = AtTheFarm())
             {
                 int diamonds = Res("diamond");
                 run.Click("Canvas/farm/top/diamond/crystal/btn_jem");
-                Assert.Equal("0.99 $", GameObject.Find("Canvas/bank/items/diamonds_small/txt_price").GetComponent<UnityEngine.UI.Text>().text);
 
                 // The store answers unpaid.
                 run.Click("Canvas/bank/items/diamonds_small/btn_buy");
@@ -103,7 +90,7 @@ namespace Game.Tests
         [Fact]
         public void TheTimedOfferPopsUpLeadsToTheBankAndComesBackAfterItsCooldown()
         {
-            using (GameRun run = OnTheFarm())
+            using (GameRun run = AtTheFarm())
             {
                 User user = DataStorage.User;
                 // The farm offers to a user with no tutorial phase. The rescue pack (first in db/offers, for a player

@@ -3,24 +3,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The shipped data as DataStorage and the statics parser read it, and the user model on it.</summary>
+    /// <summary>The user model on the shipped data: experience, levels and their rewards.</summary>
     public class DataTests
     {
-        [Fact]
-        public void TheShippedDataHoldsWhatANewUsersFirstFarmJobNeeds()
-        {
-            using (GameRun run = new GameRun())
-            {
-                Assert.True(run.SignIn());
-                DbResParam seed = DataStorage.Resources.Values.First(r => r.Cultivation != null);
-                Assert.True(seed.Cultivation.Time > 0);
-                Assert.Contains(DataStorage.MapObjs.Values, o => o.Type == MapObjType.Garden);
-                Assert.Contains(DataStorage.User.Things, t => t.Model.Type == MapObjType.Garden);
-                foreach (DbRes start in DataStorage.Constants.PlayerStart.Res)
-                    Assert.Equal(start.Val, DataStorage.User.GetRes(start.Id).Val);
-            }
-        }
-
         [Fact]
         public void EnoughExperienceRaisesTheLevelAndGivesItsReward()
         {

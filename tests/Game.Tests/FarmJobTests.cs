@@ -2,45 +2,22 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
     /// <summary>Gardens, speed-ups, crafting, animals and the storage (jobs F2, F3, F4, F5, F11), played by taps.</summary>
     public class FarmJobTests
     {
-        private static GameRun OnTheFarm()
-        {
-            GameRun run = GameRun.ReturningUser();
-            Assert.True(run.SignIn());
-            Assert.True(run.RunUntil(() => run.Scene == "farm" && FarmContext.FarmVision != null));
-            run.RunUntil(() => false, 10);
-            return run;
-        }
-
-        private static int Res(string id)
-        {
-            return DataStorage.User.GetRes(id).Val;
-        }
-
         private static Soil Bed(int id)
         {
             return GameObject.Find("FarmScene/grid/soil-" + id).GetComponent<Soil>();
         }
 
-        private static string Screen()
-        {
-            return ScreenManager.CurManager.CurScreen.name;
-        }
-
-        private static string PathOf(Transform t)
-        {
-            return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
-        }
-
         [Fact]
         public void SeedsPlantedByButtonAndByDragGrowAndTheHarvestGoesToTheStorageUntilItIsFull()
         {
-            using (GameRun run = OnTheFarm())
+            using (GameRun run = AtTheFarm())
             {
                 int wheat = Res("wheat");
                 run.Click("FarmScene/grid/soil-5");
@@ -76,7 +53,7 @@ namespace Game.Tests
         [Fact]
         public void ACropIsSpedUpForDiamondsAndWithTooFewTheBankOpens()
         {
-            using (GameRun run = OnTheFarm())
+            using (GameRun run = AtTheFarm())
             {
                 run.Click("FarmScene/grid/soil-5");
                 run.Click("Canvas/farm/seed/btn_seed0");
@@ -101,7 +78,7 @@ namespace Game.Tests
         [Fact]
         public void ARecipeDraggedToASlotIsCraftedSpedUpAndCollectedAndASlotIsBought()
         {
-            using (GameRun run = OnTheFarm())
+            using (GameRun run = AtTheFarm())
             {
                 int wheat = Res("wheat"), feed = Res("feed"), gold = Res("gold"), diamonds = Res("diamond");
                 run.Click("FarmScene/grid/feedHouse-8");
@@ -129,7 +106,7 @@ namespace Game.Tests
         [Fact]
         public void ABoughtCowIsFedAndGivesMilk()
         {
-            using (GameRun run = OnTheFarm())
+            using (GameRun run = AtTheFarm())
             {
                 int gold = Res("gold"), feed = Res("feed"), milk = Res("milk");
                 run.Click("FarmScene/grid/cowshed-9");
@@ -156,7 +133,7 @@ namespace Game.Tests
         [Fact]
         public void TheStorageSellsAndIsUpgradedWithTheMissingGoldBoughtForDiamonds()
         {
-            using (GameRun run = OnTheFarm())
+            using (GameRun run = AtTheFarm())
             {
                 run.Click("FarmScene/grid/storage-1");
                 Assert.Equal("storage", Screen());

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
@@ -17,7 +18,7 @@ namespace Game.Tests
         [Fact]
         public void GarbageIsClearedWithItsToolOrWithTheToolBoughtForDiamonds()
         {
-            using (GameRun run = AtTheFarm())
+            using (GameRun run = AtTheFarm(true))
             {
                 User user = DataStorage.User;
                 run.Click("FarmScene/grid/tree1-10");
@@ -47,7 +48,7 @@ namespace Game.Tests
         [Fact]
         public void ABuildingBoughtInTheShopIsPlacedBuiltMovedAndSold()
         {
-            using (GameRun run = AtTheFarm())
+            using (GameRun run = AtTheFarm(true))
             {
                 User user = DataStorage.User;
                 run.Click("Canvas/farm/bottom/btn_shop");
@@ -85,7 +86,7 @@ namespace Game.Tests
         [Fact]
         public void AnOrderShippedComesBackWithGoldAndAnOrderIsChangedAndRenewedForDiamonds()
         {
-            using (GameRun run = AtTheFarm())
+            using (GameRun run = AtTheFarm(true))
             {
                 UserOrder order = ShipFirstOrder(run);
                 Assert.True(order.InBoat);
@@ -122,7 +123,7 @@ namespace Game.Tests
         [Fact]
         public void TheQuestGiverOffersItsQuestForAHeartAndThenTheNextOfTheChain()
         {
-            using (GameRun run = AtTheFarm())
+            using (GameRun run = AtTheFarm(true))
             {
                 QuestSystemManager quests = TheGame.GetComponent<QuestSystemManager>();
                 DbQuest quest = quests.GetActiveQuests().Single(q => q.Giver.Id == "farmer");
@@ -153,7 +154,7 @@ namespace Game.Tests
         [Fact]
         public void ALockedChunkIsBoughtAndOpens()
         {
-            using (GameRun run = AtTheFarm())
+            using (GameRun run = AtTheFarm(true))
             {
                 ChunkManager chunks = TheGame.GetComponent<ChunkManager>();
                 Chunk chunk = chunks.GetChunks().Single(c => c.ID == "chunk1");
@@ -179,7 +180,7 @@ namespace Game.Tests
         [Fact]
         public void ALevelUpShowsItsRewardsAndTheNewResource()
         {
-            using (GameRun run = AtTheFarm())
+            using (GameRun run = AtTheFarm(true))
             {
                 User user = DataStorage.User;
                 // Two points short of level 2: the order's experience (two points or more) raises the level.
@@ -203,19 +204,6 @@ namespace Game.Tests
                 Assert.NotEqual("info", Screen());
                 Assert.DoesNotContain(EngineHost.Errors, e => e.Contains("Exception"));
             }
-        }
-
-        /// <summary>A returning user on the farm after the new-season window (5 s in) was paged through and closed.</summary>
-        private static GameRun AtTheFarm()
-        {
-            GameRun run = GameRun.ReturningUser();
-            Assert.True(run.SignIn());
-            Assert.True(run.RunUntil(() => Screen() == "new_season_window"));
-            run.Click("Canvas/new_season_window/btn_next");
-            run.Click("Canvas/new_season_window/btn_next");
-            run.Click("Canvas/new_season_window/btn_luck_day");
-            Assert.Equal("farm", Screen());
-            return run;
         }
 
         /// <summary>Loads the board's first order into the boat, buying what it lacks.</summary>
@@ -248,22 +236,6 @@ namespace Game.Tests
             touch.OnPointerUp(new PointerEventData(EventSystem.current));
             Input.SetMouseButton(0, false);
             EngineHost.Frames(2);
-        }
-
-        private static string Screen()
-        {
-            ScreenManager screens = ScreenManager.CurManager;
-            return screens != null && screens.CurScreen != null ? screens.CurScreen.name : null;
-        }
-
-        private static string Label(string path)
-        {
-            return Player.Program.Find(path).GetComponent<Text>().text;
-        }
-
-        private static int Res(string id)
-        {
-            return DataStorage.User.GetRes(id).Val;
         }
     }
 }

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
@@ -30,10 +31,10 @@ namespace Game.Tests
                 Assert.Equal(locked, Object.FindObjectsOfType<Farm.ChunkVisual>().Length);
 
                 // The top bar shows the user's gold, diamonds, level and experience.
-                Assert.Equal(user.GetRes("gold").Val.ToString(), Label("top/gold/btn/txt_gold_val"));
-                Assert.Equal(user.GetRes("diamond").Val.ToString(), Label("top/diamond/crystal/txt_crystal_val"));
-                Assert.Equal(user.Level.ToString(), Label("top/level/txt_lv"));
-                Assert.Equal(user.GetCurExpProgress() + "/" + user.GetExpCap(), Label("top/level/exp/txt_exp_val"));
+                Assert.Equal(user.GetRes("gold").Val.ToString(), Label("Canvas/farm/top/gold/btn/txt_gold_val"));
+                Assert.Equal(user.GetRes("diamond").Val.ToString(), Label("Canvas/farm/top/diamond/crystal/txt_crystal_val"));
+                Assert.Equal(user.Level.ToString(), Label("Canvas/farm/top/level/txt_lv"));
+                Assert.Equal(user.GetCurExpProgress() + "/" + user.GetExpCap(), Label("Canvas/farm/top/level/exp/txt_exp_val"));
 
                 // A drag on the map pans the camera the other way; the wheel zooms it in.
                 CameraZoom camera = CameraZoom.Instance;
@@ -59,11 +60,6 @@ namespace Game.Tests
                 Assert.True(camera.Zoom < zoom);
                 Assert.DoesNotContain(EngineHost.Errors, e => e.Contains("Exception"));
             }
-        }
-
-        private static string Label(string path)
-        {
-            return GameObject.Find("Canvas/farm/" + path).GetComponent<Text>().text;
         }
     }
 }

@@ -5,6 +5,8 @@ using System.Net.Sockets;
 using GameServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
 
 namespace Game.Tests
 {
@@ -82,6 +84,52 @@ namespace Game.Tests
                 dir = first.Dir;
             }
             return new GameRun(dir);
+        }
+
+        /// <summary>
+        /// A returning user on the farm; with pastNewSeason, after the new-season window (5 s in) was paged through and
+        /// closed. beforeSignIn runs before the user signs in.
+        /// </summary>
+        public static GameRun AtTheFarm(bool pastNewSeason = false, Action<GameRun> beforeSignIn = null)
+        {
+            GameRun run = ReturningUser();
+            beforeSignIn?.Invoke(run);
+            Assert.True(run.SignIn());
+            Assert.True(run.RunUntil(() => run.Scene == "farm" && FarmContext.FarmVision != null));
+            run.RunUntil(() => false, 10);
+            if (pastNewSeason)
+            {
+                Assert.True(run.RunUntil(() => Screen() == "new_season_window"));
+                run.Click("Canvas/new_season_window/btn_next");
+                run.Click("Canvas/new_season_window/btn_next");
+                run.Click("Canvas/new_season_window/btn_luck_day");
+                Assert.Equal("farm", Screen());
+            }
+            return run;
+        }
+
+        /// <summary>The screen on show, or null.</summary>
+        public static string Screen()
+        {
+            ScreenManager screens = ScreenManager.CurManager;
+            return screens != null && screens.CurScreen != null ? screens.CurScreen.name : null;
+        }
+
+        /// <summary>The text at path (found as the player's click finds it), or at path below root.</summary>
+        public static string Label(string path, GameObject root = null)
+        {
+            return (root == null ? Player.Program.Find(path).transform : root.transform.Find(path)).GetComponent<Text>().text;
+        }
+
+        public static int Res(string id)
+        {
+            return DataStorage.User.GetRes(id).Val;
+        }
+
+        /// <summary>The path of an object from its root, for the player's commands.</summary>
+        public static string PathOf(Transform t)
+        {
+            return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
         }
 
         public void StartServer()

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
@@ -240,16 +241,6 @@ namespace Game.Tests
         private static StoneField Field()
         {
             return GameObject.Find(Game + "/stones").GetComponent<StoneField>();
-        }
-
-        private static string PathOf(Transform t)
-        {
-            return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
-        }
-
-        private static string Label(string path)
-        {
-            return GameObject.Find(path).GetComponent<Text>().text;
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
@@ -134,11 +135,6 @@ namespace Game.Tests
         {
             int width = Checkered[0].Length;
             return new string(Enumerable.Range(0, width).Select(x => "?BRGYN"[(int)field.GetStone(x + y * width).Stone]).ToArray());
-        }
-
-        private static string Label(string path)
-        {
-            return Player.Program.Find(path).GetComponent<Text>().text;
         }
     }
 }

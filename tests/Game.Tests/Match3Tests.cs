@@ -6,6 +6,7 @@ using theGame;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
@@ -159,19 +160,9 @@ namespace Game.Tests
             return hearts;
         }
 
-        private static string PathOf(Transform t)
-        {
-            return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
-        }
-
         private static StoneField Field()
         {
             return GameObject.Find(Game + "/stones").GetComponent<StoneField>();
-        }
-
-        private static string Label(string path)
-        {
-            return GameObject.Find(path).GetComponent<Text>().text;
         }
 
         /// <summary>The goals' counters as they read, "done/needed".</summary>

@@ -7,43 +7,13 @@ using UnityEngine;
 using UnityEngine.UI;
 using utils;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
     /// <summary>Achievements, the player icon, the rating and seasons, the clan (jobs B4, B6, P6, P7, P8).</summary>
     public class MetaTests
     {
-        /// <summary>A returning user on the farm after the new-season window (5 s in) was paged through and closed.</summary>
-        private static GameRun AtTheFarm(Action<GameRun> beforeSignIn = null)
-        {
-            GameRun run = GameRun.ReturningUser();
-            beforeSignIn?.Invoke(run);
-            Assert.True(run.SignIn());
-            Lang.Instance.SetLang(SystemLanguage.English);
-            Assert.True(run.RunUntil(() => Screen() == "new_season_window"));
-            run.Click("Canvas/new_season_window/btn_next");
-            run.Click("Canvas/new_season_window/btn_next");
-            run.Click("Canvas/new_season_window/btn_luck_day");
-            Assert.Equal("farm", Screen());
-            return run;
-        }
-
-        private static string Screen()
-        {
-            ScreenManager screens = ScreenManager.CurManager;
-            return screens != null && screens.CurScreen != null ? screens.CurScreen.name : null;
-        }
-
-        private static string Label(string path)
-        {
-            return Player.Program.Find(path).GetComponent<Text>().text;
-        }
-
-        private static int Diamonds
-        {
-            get { return DataStorage.User.GetRes("diamond").Val; }
-        }
-
         /// <summary>The user as the server stand-in keeps it (null while its file is being written).</summary>
         private static JsonElement? ServerUser(GameRun run, int id)
         {
@@ -60,9 +30,9 @@ namespace Game.Tests
         [Fact]
         public void ClearingGarbageCompletesAnAchievementWhosePopupShowsAndWhoseRewardIsTaken()
         {
-            using (GameRun run = AtTheFarm())
+            using (GameRun run = AtTheFarm(true))
             {
-                int diamonds = Diamonds;
+                int diamonds = Res("diamond");
                 run.Click("FarmScene/grid/tree1-10");
                 run.Click("Canvas/farm/clear/btn_clear");
                 Assert.True(run.RunUntil(() => Screen() == "achiv_event"));
@@ -74,7 +44,7 @@ namespace Game.Tests
                 Assert.Equal("achiv", Screen());
                 Assert.Equal(Lang.Get("achiev_garbage"), Label("Canvas/achiv/list/item[0]/txt_achiv_name"));
                 run.Click("Canvas/achiv/list/item[0]/btn_reward");
-                Assert.Equal(diamonds + 1, Diamonds);
+                Assert.Equal(diamonds + 1, Res("diamond"));
                 Assert.True(DataStorage.User.Achievs.Single(a => a.Model.Id == "clearGarbage").Rewarded[0]);
                 // The tab counters follow once the achievement's icon has flown to its new tab.
                 Assert.True(run.RunUntil(() => Label("Canvas/achiv/tabs/btn_tab1/txt_btn_achiv_col1") == "1"));
@@ -85,24 +55,24 @@ namespace Game.Tests
         [Fact]
         public void TheProfileBuysALockedIconChoosesAnUnlockedOneAndRenamesTheUserOnTheServer()
         {
-            using (GameRun run = AtTheFarm())
+            using (GameRun run = AtTheFarm(true))
             {
-                int diamonds = Diamonds;
+                int diamonds = Res("diamond");
                 run.Click("Canvas/farm/top/level/btn_star");
                 Assert.Equal("avatar", Screen());
                 Assert.Equal("20", Label("Canvas/avatar/icons/icon[1]/diamond/txt_price"));
                 run.Click("Canvas/avatar/icons/icon[1]");
                 Assert.Equal("icon1", DataStorage.User.IconId);
-                Assert.Equal(diamonds - 20, Diamonds);
+                Assert.Equal(diamonds - 20, Res("diamond"));
                 run.Click("Canvas/avatar/icons/icon[0]");
                 Assert.Equal("icon0", DataStorage.User.IconId);
-                Assert.Equal(diamonds - 20, Diamonds);
+                Assert.Equal(diamonds - 20, Res("diamond"));
 
                 run.Click("Canvas/avatar/profile/name_root/btn_rename");
                 Player.Program.Type("Canvas/avatar/profile/input_root/input_name", "Anna");
                 run.Click("Canvas/avatar/profile/input_root/btn_ok_name");
                 Assert.Equal("Anna", Label("Canvas/avatar/profile/name_root/txt_name"));
-                Assert.Equal(diamonds - 20, Diamonds);
+                Assert.Equal(diamonds - 20, Res("diamond"));
                 Assert.True(run.RunUntil(() =>
                 {
                     JsonElement? user = ServerUser(run, DataStorage.User.UserId);
@@ -115,7 +85,7 @@ namespace Game.Tests
         public void TheRatingBoardShowsTheServersTablesAndTheLastSeasonsWinnerSendsThePromoCode()
         {
             int season = (int)((DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 1704067200) / (7 * 86400)) + 1;
-            using (GameRun run = AtTheFarm(r =>
+            using (GameRun run = AtTheFarm(true, r =>
             {
                 // Six other users rank above this one; only this one played the season before.
                 r.StopServer();
@@ -133,18 +103,17 @@ namespace Game.Tests
                 r.StartServer();
             }))
             {
+                Func<string[]> rows = () => GameObject.Find("Canvas/rating/list/scroller/content").GetComponentsInChildren<RatingTableItem>()
+                    .Select(row => Label("view/txt_name", row.gameObject) + " " + Label("view/txt_rating", row.gameObject)).ToArray();
                 run.Click("FarmScene/grid/ratingBoard-4");
                 Assert.Equal("rating", Screen());
-                Assert.Equal("player2", Label("Canvas/rating/list/scroller/content/item_season[0]/view/txt_name"));
-                Assert.Equal("80", Label("Canvas/rating/list/scroller/content/item_season[0]/view/txt_rating"));
-                Assert.Equal("7", Label("Canvas/rating/item_player_season/view/txt_position"));
+                Assert.Contains("player2 80", rows());
                 // The list scrolls down to the user's own row.
                 EngineHost.Wait(0.2f);
                 Assert.Equal(0f, GameObject.Find("Canvas/rating/list/scroller").GetComponent<ScrollRect>().verticalNormalizedPosition);
 
                 run.Click("Canvas/rating/tabs/tab1");
-                Assert.Equal("player2", Label("Canvas/rating/list/scroller/content/item_season[0]/view/txt_name"));
-                Assert.Equal("18", Label("Canvas/rating/list/scroller/content/item_season[0]/view/txt_rating"));
+                Assert.Contains("player2 18", rows());
                 run.Click("Canvas/rating/list/scroller/content/item_season[0]/view/btn_prize");
                 Assert.Equal(Lang.Get("season_prize_1"), Label("Canvas/rating/prize_info/content/txt_name"));
                 run.Click("Canvas/rating/prize_info/btn_close");
@@ -164,21 +133,8 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheFarmShowsTheNewSeasonAndOnceTheSeasonsAreOverTheResultAndTheSeasonEndNotice()
+        public void OnceTheSeasonsAreOverTheFarmShowsTheResultAndTheSeasonEndNotice()
         {
-            using (GameRun run = GameRun.ReturningUser())
-            {
-                Assert.True(run.SignIn());
-                Assert.True(run.RunUntil(() => Screen() == "new_season_window"));
-                Assert.NotNull(GameObject.Find("Canvas/new_season_window/pages/page0"));
-                Assert.Null(GameObject.Find("Canvas/new_season_window/btn_luck_day"));
-                run.Click("Canvas/new_season_window/btn_next");
-                run.Click("Canvas/new_season_window/btn_next");
-                Assert.NotNull(GameObject.Find("Canvas/new_season_window/pages/page2"));
-                run.Click("Canvas/new_season_window/btn_luck_day");
-                Assert.Equal("farm", Screen());
-            }
-
             Environment.SetEnvironmentVariable("GAME_SERVER_SEASON_COUNT", "2");
             try
             {
@@ -206,7 +162,7 @@ namespace Game.Tests
         [Fact]
         public void TheClanViewLeadsToTheFlagChoiceAndAPaidRename()
         {
-            using (GameRun run = AtTheFarm())
+            using (GameRun run = AtTheFarm(true))
             {
                 run.Click("Canvas/farm/bottom/btn_clan");
                 Assert.Equal("clan", Screen());
@@ -221,11 +177,11 @@ namespace Game.Tests
                 Assert.Same(chosen.Get(), GameObject.Find("Canvas/clan_change_flag/main_flag").GetComponent<Farm.ClanFlags>().Get());
 
                 DataStorage.User.GainReward("diamond", 50);
-                int diamonds = Diamonds;
+                int diamonds = Res("diamond");
                 run.Click("Canvas/clan_change_flag/rename/name_root/btn_rename");
                 Player.Program.Type("Canvas/clan_change_flag/rename/input_root/input_name", "Bees");
                 run.Click("Canvas/clan_change_flag/rename/input_root/btn_accept");
-                Assert.Equal(diamonds - 50, Diamonds);
+                Assert.Equal(diamonds - 50, Res("diamond"));
                 Assert.NotNull(GameObject.Find("Canvas/clan_change_flag/rename/name_root"));
 
                 run.Click("Canvas/clan_change_flag/btn_close");

@@ -1,20 +1,13 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
     /// <summary>The options panel and the debug panel on the farm.</summary>
     public class OptionsTests
     {
-        private static GameRun AtTheFarm()
-        {
-            GameRun run = GameRun.ReturningUser();
-            Assert.True(run.SignIn());
-            Assert.True(run.RunUntil(() => run.Scene == "farm"));
-            return run;
-        }
-
         [Fact]
         public void TheOptionsToggleMusicAndSoundAndExitToTheFarm()
         {

@@ -4,6 +4,7 @@ using Combat;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
@@ -24,17 +25,17 @@ namespace Game.Tests
             {
                 run.Click("Canvas/farm/bottom/btn_pvp");
                 Assert.Equal(new[] { "Wooden chest 0+", "Silver chest 1300+", "Gold chest 1600+" },
-                    Cards().Select(c => Label(c, "txt_name") + " " + Label(c, "txt_rating")));
+                    Cards().Select(c => Label("txt_name", c) + " " + Label("txt_rating", c)));
                 // 1200 cups: the first tier is the user's, the others are locked.
-                Assert.Equal(utils.Lang.Get("i_pvp_change_cups", 1200), Label(GameObject.Find(Chests), "txt_description"));
+                Assert.Equal(utils.Lang.Get("i_pvp_change_cups", 1200), Label(Chests + "/txt_description"));
                 Assert.Equal(new[] { true, false, false }, Cards().Select(c => c.transform.Find("btn_run").gameObject.activeSelf));
                 Assert.Equal(new[] { false, true, true }, Cards().Select(c => c.transform.Find("lock").gameObject.activeSelf));
 
                 // The wooden chest's reward sets, heaviest first: weights 6, 3 and 1 of 10.
                 run.Click(Chests + "/list/item(Clone)/btn_info");
                 Assert.Equal(new[] { "60.0 %", "30.0 %", "10.0 %" }.Select(p => utils.Lang.Get("i_pvp_chance_reward", p)),
-                    Rewards().Select(r => Label(r, "txt_chance")));
-                Assert.Equal(new[] { "Gold 20-40", "Wheat 1-3" }, new[] { "res0", "res1" }.Select(r => Label(Rewards()[0], r + "/txt_name") + " " + Label(Rewards()[0], r + "/txt_val")));
+                    Rewards().Select(r => Label("txt_chance", r)));
+                Assert.Equal(new[] { "Gold 20-40", "Wheat 1-3" }, new[] { "res0", "res1" }.Select(r => Label(r + "/txt_name", Rewards()[0]) + " " + Label(r + "/txt_val", Rewards()[0])));
                 run.Click(Chests + "/rewards/btn_close");
                 Assert.Null(GameObject.Find(Chests + "/rewards"));
             }
@@ -92,8 +93,8 @@ namespace Game.Tests
                 Assert.True(run.RunUntil(() => run.Scene == "m3_pvp" && GameObject.Find(Game) != null, 90));
                 Assert.True(run.RunUntil(() => Field().IsStatic() && Panel("player").IsMyTurn(), 300));
                 Assert.Equal("pvp_test1", TheGame<CmdNet.UnetCombatComponent>().LevelData.GetKey("id", ""));
-                Assert.Equal(DataStorage.User.UserName, Label(GameObject.Find(Game), "player/txt_name"));
-                Assert.Contains(Label(GameObject.Find(Game), "enemy/txt_name"), new[] { "Vera", "Gleb", "Lin" });
+                Assert.Equal(DataStorage.User.UserName, Label(Game + "/player/txt_name"));
+                Assert.Contains(Label(Game + "/enemy/txt_name"), new[] { "Vera", "Gleb", "Lin" });
 
                 // The turns alternate: the user moves (again after a move that makes a bomb), then the bot, then the user.
                 while (Panel("player").IsMyTurn())
@@ -110,28 +111,42 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AMatchPlayedToTheEndChangesTheCupsByItsResultAndAWinBringsTheTiersChest()
+        public void AUserWhoseGoalsAreDoneFirstWinsFiveCupsAndTheTiersChest()
         {
             using (GameRun run = AtTheFarm())
             {
                 DataStorage.User.IsPVPTutorialEnable = false;
                 StartMatch(run, 40 * 30);
+                // The user's first goal is done and the second lacks one stone: the user's move ends it, and the bot's
+                // last turn can't do its ten and ten.
+                Match3InfoWindow me = Panel("player");
+                me.TaskVal[0] = me.Tasks[0].Limit;
+                me.TaskVal[1] = me.Tasks[1].Limit - 1;
+                me.Tasks[0].SetVal(me.TaskVal[0]);
+                me.Tasks[1].SetVal(me.TaskVal[1]);
                 Assert.True(PlayToTheEnd(run));
 
-                // Both sides' goals done: a draw (-1 cup); only the user's: a win (+5 cups and the wooden chest of
-                // the user's tier in the first chest place); otherwise a loss (-5 cups).
-                bool mine = Panel("player").IsCompleted();
-                bool theirs = Panel("enemy").IsCompleted();
-                string window = mine ? (theirs ? "draw" : "win") : "lose";
-                int cups = mine ? (theirs ? -1 : 5) : -5;
-                Assert.Equal(new[] { window }, new[] { "win", "win_no_chest", "lose", "draw" }.Where(w => GameObject.Find("Canvas/pvp_end/" + w) != null));
-                Assert.Equal(1200 + cups, DataStorage.User.CombatRating);
-                Assert.Equal(window == "win" ? "chest_wood" : "", DataStorage.User.CombatChests[0].ChestId);
-                Assert.Equal(utils.Lang.Get("i_pvp_change_cups", Math.Abs(cups)), Label(GameObject.Find("Canvas/pvp_end/" + window), "txt_cups").Trim());
+                Assert.NotNull(GameObject.Find("Canvas/pvp_end/win"));
+                Assert.Equal(1205, DataStorage.User.CombatRating);
+                Assert.Equal("chest_wood", DataStorage.User.CombatChests[0].ChestId);
+                Assert.Equal(utils.Lang.Get("i_pvp_change_cups", 5), Label("Canvas/pvp_end/win/txt_cups").Trim());
+                run.Click("Canvas/pvp_end/win/btn_complete");
+                Assert.True(run.RunUntil(() => run.Scene == "farm" && GameObject.Find(Building + "/chest0/combat_chest(Clone)") != null));
+            }
+        }
 
-                run.Click("Canvas/pvp_end/" + window + "/btn_complete");
-                Assert.True(run.RunUntil(() => run.Scene == "farm" && GameObject.Find(Building) != null));
-                Assert.Equal(window == "win", GameObject.Find(Building + "/chest0/combat_chest(Clone)") != null);
+        [Fact]
+        public void AUserWhoNeverMovesLosesFiveCupsToTheBot()
+        {
+            using (GameRun run = AtTheFarm())
+            {
+                DataStorage.User.IsPVPTutorialEnable = false;
+                StartMatch(run, 40 * 30);
+                // Each of the user's turns passes when its time runs out; the bot plays until its goals are done.
+                Assert.True(run.RunUntil(() => GameObject.Find("Canvas/pvp_end") != null, 40 * 30 * 30));
+                Assert.NotNull(GameObject.Find("Canvas/pvp_end/lose"));
+                Assert.Equal(1195, DataStorage.User.CombatRating);
+                Assert.Equal("", DataStorage.User.CombatChests[0].ChestId);
             }
         }
 
@@ -150,14 +165,14 @@ namespace Game.Tests
 
                 // A locked chest shows its name and opening time; its button starts the unlock.
                 run.Click(Chest);
-                Assert.Equal("Wooden chest 15m 0s", Label(GameObject.Find(Chest), "hud/info/txt_name") + " " + Label(GameObject.Find(Chest), "hud/info/txt_time"));
+                Assert.Equal("Wooden chest 15m 0s", Label(Chest + "/hud/info/txt_name") + " " + Label(Chest + "/hud/info/txt_time"));
                 run.Click(Chest + "/hud/info/btn_open");
                 Assert.InRange(chest.Timer - Helper.TimeStamp, 899, 900);
                 Assert.Null(GameObject.Find(Chest + "/hud/info"));
 
                 // An unlocking chest offers to open now for diamonds by the time left.
                 run.Click(Chest);
-                string cost = Label(GameObject.Find(Chest), "hud/speed_up/txt_cost");
+                string cost = Label(Chest + "/hud/speed_up/txt_cost");
                 Assert.Equal(DataStorage.Constants.ChestTimerCost.GetVal((int)(chest.Timer - Helper.TimeStamp)).ToString(), cost);
                 int diamonds = DataStorage.User.GetRes("diamond").Val;
                 run.Click(Chest + "/hud/speed_up/btn_open");
@@ -165,7 +180,7 @@ namespace Game.Tests
 
                 // The chest opens: one of its reward sets flies out, and the take button pays it.
                 Assert.True(run.RunUntil(() => GameObject.Find("Canvas/chest_reward/btn_take") != null));
-                string[] shown = GameObject.Find("Canvas/chest_reward/rewards").GetComponentsInChildren<ResItem>().Select(r => Label(r.gameObject, "txt_count")).ToArray();
+                string[] shown = GameObject.Find("Canvas/chest_reward/rewards").GetComponentsInChildren<ResItem>().Select(r => Label("txt_count", r.gameObject)).ToArray();
                 string[] ids = DataStorage.Containers.containers.Find(c => c.id == "chest_wood").reward.SelectMany(r => r.GetRewards()).Select(r => r.Id).Distinct().ToArray();
                 int[] before = ids.Select(id => DataStorage.User.GetRes(id).Val).ToArray();
                 run.Click("Canvas/chest_reward/btn_take");
@@ -199,16 +214,6 @@ namespace Game.Tests
                     Move();
             }
             return over();
-        }
-
-        /// <summary>A returning user at the farm.</summary>
-        private static GameRun AtTheFarm()
-        {
-            GameRun run = GameRun.ReturningUser();
-            Assert.True(run.SignIn());
-            Assert.True(run.RunUntil(() => run.Scene == "farm" && FarmContext.FarmVision != null));
-            run.RunUntil(() => false, 10);
-            return run;
         }
 
         /// <summary>Runs the search of the user's tier and waits for the match's board, still, on the user's turn.</summary>
@@ -255,11 +260,6 @@ namespace Game.Tests
         private static GameObject[] Rewards()
         {
             return GameObject.Find(Chests + "/rewards/list").GetComponentsInChildren<PvpChestItemReward>().Select(c => c.gameObject).ToArray();
-        }
-
-        private static string Label(GameObject root, string path)
-        {
-            return root.transform.Find(path).GetComponent<Text>().text;
         }
 
         /// <summary>A side's goal counters as they read, "done/needed".</summary>

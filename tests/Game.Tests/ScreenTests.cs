@@ -2,17 +2,13 @@ using UnityEngine;
 using UnityEngine.UI;
 using utils;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
     /// <summary>The screen framework on the farm: navigation by name, the back stack, the fade, the language choice.</summary>
     public class ScreenTests
     {
-        private static string Label(string path)
-        {
-            return GameObject.Find(path).GetComponent<Text>().text;
-        }
-
         [Fact]
         public void ScreensOpenByNameWithParamsAndBackReturnsToThePreviousOne()
         {

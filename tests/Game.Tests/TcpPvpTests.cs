@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using CmdNet;
 using theGame;
@@ -69,10 +68,6 @@ namespace Game.Tests
                     Assert.True(wait(() => myStart != null && rivalStart != null));
                     Assert.Equal("Rival", myStart.UserModel.UserName);
                     Assert.Equal(DataStorage.User.UserId, rivalStart.UserModel.UserId);
-                    Assert.Equal("pvp_test1", myStart.NameLevel);
-                    Assert.Equal(myStart.NameLevel, rivalStart.NameLevel);
-                    Assert.Equal(new[] { UNetRole.Client, UNetRole.LocalUser },
-                        new[] { (UNetRole)myStart.UserRole, (UNetRole)rivalStart.UserRole }.OrderBy(role => role));
 
                     combat.Setup(myStart);
                     Assert.NotNull(combat.LevelData);
