@@ -24,9 +24,7 @@ public class ManagerTaskQueue : MonoBehaviour
     {
         get
         {
-            // The object is looked up as well as checked: after the engine drops every object at
-            // once (a fresh engine) the old one no longer runs, so a new one is made.
-            if (!_instance || GameObject.Find("/" + ObjectName) != _instance.gameObject)
+            if (!_instance)
             {
                 GameObject go = new GameObject(ObjectName);
                 DontDestroyOnLoad(go);

@@ -28,10 +28,7 @@ public class TimersManager : MonoBehaviour
 
     internal static void Add(Tween tween)
     {
-        // The object is looked up as well as checked: when the engine drops every object at once
-        // (a fresh engine), the old one is not destroyed but no longer runs, so a new one is made
-        // and what the old one held is dropped.
-        if (!_instance || GameObject.Find("/" + ObjectName) != _instance.gameObject)
+        if (!_instance)
         {
             RemoveAll();
             GameObject go = new GameObject(ObjectName);
