@@ -161,6 +161,7 @@ namespace UnityEngine.Purchasing
 
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
+            _payNext = false;
             listener.OnInitialized(new Store(listener, builder.Products), new Extensions());
         }
 
