@@ -89,9 +89,6 @@ namespace UnityEngine
             get { return SystemLanguage.English; }
         }
 
-        public static int targetFrameRate { get; set; }
-        public static bool runInBackground { get; set; }
-
         public static void Quit()
         {
             Console.WriteLine("Application.Quit");
@@ -130,11 +127,6 @@ namespace UnityEngine
             _values = null;
         }
 
-        public static bool HasKey(string key)
-        {
-            return Values.ContainsKey(key);
-        }
-
         public static string GetString(string key, string defaultValue = "")
         {
             return Values.TryGetValue(key, out string v) ? v : defaultValue;
@@ -163,17 +155,6 @@ namespace UnityEngine
         public static void SetFloat(string key, float value)
         {
             Values[key] = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
-        }
-
-        public static void DeleteKey(string key)
-        {
-            Values.Remove(key);
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
         }
 
         public static void Save()

@@ -132,13 +132,6 @@ namespace UnityEngine
         internal readonly List<Coroutine> _coroutines = new List<Coroutine>();
         internal readonly List<EngineHost.Invocation> _invokes = new List<EngineHost.Invocation>();
 
-        public bool useGUILayout { get; set; }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null)

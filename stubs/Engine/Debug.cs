@@ -5,11 +5,6 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static bool isDebugBuild
-        {
-            get { return true; }
-        }
-
         public static void Log(object message)
         {
             Console.WriteLine(message);
@@ -18,11 +13,6 @@ namespace UnityEngine
         public static void Log(object message, Object context)
         {
             Log(message);
-        }
-
-        public static void LogFormat(string format, params object[] args)
-        {
-            Log(string.Format(format, args));
         }
 
         public static void LogWarning(object message)
@@ -35,11 +25,6 @@ namespace UnityEngine
             LogWarning(message);
         }
 
-        public static void LogWarningFormat(string format, params object[] args)
-        {
-            LogWarning(string.Format(format, args));
-        }
-
         public static void LogError(object message)
         {
             Console.WriteLine("Error: " + message);
@@ -49,11 +34,6 @@ namespace UnityEngine
         public static void LogError(object message, Object context)
         {
             LogError(message);
-        }
-
-        public static void LogErrorFormat(string format, params object[] args)
-        {
-            LogError(string.Format(format, args));
         }
 
         public static void LogException(Exception exception)
@@ -69,14 +49,6 @@ namespace UnityEngine
         }
 
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f)
-        {
-        }
-
-        public static void Break()
         {
         }
     }

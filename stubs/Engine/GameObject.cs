@@ -75,8 +75,6 @@ namespace UnityEngine
             get { return new Scene(_transform.root.gameObject._scene); }
         }
 
-        public bool isStatic { get; set; }
-
         public void SetActive(bool value)
         {
             if (_activeSelf == value)

@@ -56,15 +56,6 @@ namespace UnityEngine
             return JsonSerializer.Deserialize(json, type, _options);
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            object read = FromJson(json, objectToOverwrite.GetType());
-            using (JsonDocument doc = JsonDocument.Parse(json))
-                foreach (FieldInfo f in SerializedFields.Of(objectToOverwrite.GetType(), false))
-                    if (doc.RootElement.TryGetProperty(f.Name, out _))
-                        f.SetValue(objectToOverwrite, f.GetValue(read));
-        }
-
         public static string ToJson(object obj)
         {
             return ToJson(obj, false);

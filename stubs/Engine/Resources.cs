@@ -173,9 +173,5 @@ namespace UnityEngine
             T one = Load<T>(path);
             return one != null ? new[] { one } : new T[0];
         }
-
-        public static void UnloadUnusedAssets()
-        {
-        }
     }
 }

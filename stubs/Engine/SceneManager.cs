@@ -30,11 +30,6 @@ namespace UnityEngine.SceneManagement
             get { return _name != null && SceneManager.Loaded.Contains(_name); }
         }
 
-        public int buildIndex
-        {
-            get { return SceneManager.BuildIndex(_name); }
-        }
-
         public bool IsValid()
         {
             return isLoaded;
@@ -94,18 +89,6 @@ namespace UnityEngine.SceneManagement
             sceneLoaded = null;
         }
 
-        internal static int BuildIndex(string name)
-        {
-            int i = 0;
-            foreach (string key in EngineHost.Scenes.Keys)
-            {
-                if (key == name)
-                    return i;
-                i++;
-            }
-            return -1;
-        }
-
         public static int sceneCount
         {
             get { return Loaded.Count; }
@@ -127,11 +110,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetSceneByName(string name)
         {
             return new Scene(Loaded.Contains(name) ? name : null);
-        }
-
-        public static Scene GetSceneAt(int index)
-        {
-            return new Scene(Loaded[index]);
         }
 
         public static void LoadScene(string sceneName)

@@ -100,8 +100,6 @@ namespace UnityEngine
             get { return _children.Count; }
         }
 
-        public bool hasChanged { get; set; }
-
         public void SetParent(Transform newParent)
         {
             SetParent(newParent, true);
@@ -168,19 +166,6 @@ namespace UnityEngine
             return Find(path);
         }
 
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t._parent)
-                if (t == other)
-                    return true;
-            return false;
-        }
-
-        public int GetSiblingIndex()
-        {
-            return _parent == null ? 0 : _parent._children.IndexOf(this);
-        }
-
         public void SetSiblingIndex(int index)
         {
             if (_parent == null)
@@ -189,20 +174,9 @@ namespace UnityEngine
             _parent._children.Insert(Mathf.Clamp(index, 0, _parent._children.Count), this);
         }
 
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
         public void SetAsLastSibling()
         {
             SetSiblingIndex(int.MaxValue);
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in _children.ToArray())
-                child.SetParent(null, true);
         }
 
         public Vector3 TransformPoint(Vector3 local)
@@ -217,11 +191,6 @@ namespace UnityEngine
             Vector3 p = _parent == null ? world : _parent.InverseTransformPoint(world);
             Vector3 r = Inverse(_localRotation) * (p - _localPosition);
             return new Vector3(Div(r.x, _localScale.x), Div(r.y, _localScale.y), Div(r.z, _localScale.z));
-        }
-
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
         }
 
         public void Translate(Vector3 translation)
@@ -280,25 +249,9 @@ namespace UnityEngine
             set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get { return localPosition; }
-            set { localPosition = value; }
-        }
-
         public Rect rect
         {
             get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); }
-        }
-
-        public Vector2 offsetMin
-        {
-            get { return anchoredPosition - new Vector2(sizeDelta.x * pivot.x, sizeDelta.y * pivot.y); }
-        }
-
-        public Vector2 offsetMax
-        {
-            get { return anchoredPosition + new Vector2(sizeDelta.x * (1f - pivot.x), sizeDelta.y * (1f - pivot.y)); }
         }
 
         public void GetWorldCorners(Vector3[] corners)
@@ -308,20 +261,6 @@ namespace UnityEngine
             corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
             corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
             corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            if (axis == Axis.Horizontal)
-                sizeDelta = new Vector2(size, sizeDelta.y);
-            else
-                sizeDelta = new Vector2(sizeDelta.x, size);
-        }
-
-        public enum Axis
-        {
-            Horizontal,
-            Vertical
         }
     }
 }

@@ -44,11 +44,6 @@ namespace UnityEngine.Networking
             get { return Identity != null && Identity.hasAuthority; }
         }
 
-        public NetworkConnection connectionToClient
-        {
-            get { return Identity != null ? Identity.clientAuthorityOwner : null; }
-        }
-
         public NetworkConnection connectionToServer
         {
             get { return Identity != null ? Identity.connectionToServer : null; }

@@ -69,11 +69,6 @@ namespace UnityEngine
             get { return new Color(0f, 1f, 1f, 1f); }
         }
 
-        public static Color magenta
-        {
-            get { return new Color(1f, 0f, 1f, 1f); }
-        }
-
         public static Color gray
         {
             get { return new Color(0.5f, 0.5f, 0.5f, 1f); }

@@ -9,7 +9,6 @@ namespace UnityEngine
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
-        public static readonly float Epsilon = float.Epsilon;
 
         public static float Sin(float f)
         {
@@ -118,13 +117,6 @@ namespace UnityEngine
         public static int FloorToInt(float f)
         {
             return (int)Math.Floor(f);
-        }
-
-        /// <summary>True when a and b differ by less than a small tolerance scaled by their size.</summary>
-        public static bool Approximately(float a, float b)
-        {
-            float tolerance = Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8f);
-            return Abs(b - a) < tolerance;
         }
     }
 }

@@ -74,48 +74,6 @@ namespace UnityEngine
             return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
         }
 
-        /// <summary>Normalised linear blend along the shorter way, t clamped to [0, 1].</summary>
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            if (Dot(a, b) < 0f)
-            {
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            }
-            Quaternion r = new Quaternion(
-                a.x + (b.x - a.x) * t,
-                a.y + (b.y - a.y) * t,
-                a.z + (b.z - a.z) * t,
-                a.w + (b.w - a.w) * t);
-            return Normalized(r);
-        }
-
-        /// <summary>Spherical blend at constant angular speed along the shorter way, t clamped to [0, 1].</summary>
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            double cos = Dot(a, b);
-            if (cos < 0.0)
-            {
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-                cos = -cos;
-            }
-            if (cos > 0.9995)
-            {
-                // The rotations are almost equal, where the linear blend is accurate and stable.
-                return Lerp(a, b, t);
-            }
-            double angle = Math.Acos(cos);
-            double sin = Math.Sin(angle);
-            float wa = (float)(Math.Sin((1.0 - t) * angle) / sin);
-            float wb = (float)(Math.Sin(t * angle) / sin);
-            return new Quaternion(
-                a.x * wa + b.x * wb,
-                a.y * wa + b.y * wb,
-                a.z * wa + b.z * wb,
-                a.w * wa + b.w * wb);
-        }
-
         /// <summary>Applies rhs first, then lhs.</summary>
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
         {

@@ -82,11 +82,6 @@ namespace UnityEngine
             get { return _pivot; }
         }
 
-        public float pixelsPerUnit
-        {
-            get { return _pixelsPerUnit; }
-        }
-
         /// <summary>The sprite's extent in its own space, in world units, with the pivot at the origin.</summary>
         public Bounds bounds
         {
@@ -168,11 +163,6 @@ namespace UnityEngine
         public Texture GetTexture(string name)
         {
             return _textures.TryGetValue(name, out Texture value) ? value : null;
-        }
-
-        public bool HasProperty(string name)
-        {
-            return _colors.ContainsKey(name) || _floats.ContainsKey(name) || _textures.ContainsKey(name);
         }
 
         private void CopyFrom(Material source)
@@ -298,11 +288,6 @@ namespace UnityEngine
                     }
                 _triangles = (int[])list.Clone();
             }
-        }
-
-        public int vertexCount
-        {
-            get { return _vertices.Length; }
         }
 
         /// <summary>The box around the vertices, in the mesh's own space.</summary>

@@ -93,11 +93,6 @@ namespace UnityEngine
             return ScreenToViewportPoint(WorldToScreenPoint(position));
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            return ScreenToWorldPoint(ViewportToScreenPoint(position));
-        }
-
         /// <summary>The ray from the screen point in the camera's plane, along its forward axis; the point's z is ignored.</summary>
         public Ray ScreenPointToRay(Vector3 position)
         {
