@@ -28,16 +28,6 @@ public class xmlNode
     }
 
     /// <summary>
-    /// Reads XML text and wraps its root element; text that is not XML throws an XmlException.
-    /// </summary>
-    public xmlNode(string xml)
-    {
-        XmlDocument document = new XmlDocument();
-        document.LoadXml(xml);
-        _node = document.DocumentElement;
-    }
-
-    /// <summary>
     /// False when the element this node was asked for does not exist, or Next went past the last
     /// sibling.
     /// </summary>
