@@ -24,12 +24,6 @@ namespace CmdNet
         /// <summary>No answer came from the server (refused, unreachable, timed out).</summary>
         public const int ErrorConnection = 0;
 
-        /// <summary>The server refused the access token, or there was none: sign in again.</summary>
-        public const int ErrorAuthorization = 401;
-
-        /// <summary>Any other failure on the server's side (the HTTP status it answered is the code).</summary>
-        public const int ErrorServer = 500;
-
         private const string DeviceIdKey = "NetDeviceId";
 
         private static readonly List<UnityWebRequest> _requests = new List<UnityWebRequest>();
@@ -119,7 +113,7 @@ namespace CmdNet
 
         /// <summary>
         /// The answer's text goes to ok; a failure goes to err as one code: <see cref="ErrorConnection"/> when no
-        /// answer came, else the HTTP status (<see cref="ErrorAuthorization"/> for a bad or missing token).
+        /// answer came, else the HTTP status (401 for a bad or missing token).
         /// </summary>
         private static IEnumerator Request(string method, string url, string body, bool withToken,
             UnityAction<string> ok, UnityAction<List<int>> err)
