@@ -149,7 +149,15 @@ namespace GameServer
                     return;
                 }
 
-                Handle(context);
+                try
+                {
+                    Handle(context);
+                }
+                catch (Exception) when (!_listener.IsListening)
+                {
+                    // Stopped while answering: the request's reply has nowhere to go.
+                    return;
+                }
             }
         }
 
