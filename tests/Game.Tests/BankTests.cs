@@ -50,13 +50,13 @@ namespace Game.Tests
                 // Wheat grows for 60 s; VIP takes 30 % off.
                 run.Click("FarmScene/grid/soil-5");
                 run.Click("Canvas/farm/seed/btn_seed0");
-                Assert.InRange(GameObject.Find("FarmScene/grid/soil-5").GetComponent<Soil>().LeftTime(), 59, 60);
+                Assert.InRange(Bed(5).LeftTime(), 59, 60);
                 run.Click("Canvas/farm/top/diamond/crystal/btn_jem");
                 run.Click("Canvas/bank/tabs/tab2/vip");
                 run.Click("Canvas/bank/items/vip1/btn_buy");
                 run.Click("FarmScene/grid/soil-6");
                 run.Click("Canvas/farm/seed/btn_seed0");
-                Assert.InRange(GameObject.Find("FarmScene/grid/soil-6").GetComponent<Soil>().LeftTime(), 41, 42);
+                Assert.InRange(Bed(6).LeftTime(), 41, 42);
             }
         }
 

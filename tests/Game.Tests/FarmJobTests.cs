@@ -9,11 +9,6 @@ namespace Game.Tests
     /// <summary>Gardens, speed-ups, crafting, animals and the storage (jobs F2, F3, F4, F5, F11), played by taps.</summary>
     public class FarmJobTests
     {
-        private static Soil Bed(int id)
-        {
-            return GameObject.Find("FarmScene/grid/soil-" + id).GetComponent<Soil>();
-        }
-
         [Fact]
         public void SeedsPlantedByButtonAndByDragGrowAndTheHarvestGoesToTheStorageUntilItIsFull()
         {

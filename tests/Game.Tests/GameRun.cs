@@ -126,6 +126,12 @@ namespace Game.Tests
             return DataStorage.User.GetRes(id).Val;
         }
 
+        /// <summary>The farm's bed soil-id.</summary>
+        public static Soil Bed(int id)
+        {
+            return GameObject.Find("FarmScene/grid/soil-" + id).GetComponent<Soil>();
+        }
+
         /// <summary>The path of an object from its root, for the player's commands.</summary>
         public static string PathOf(Transform t)
         {
