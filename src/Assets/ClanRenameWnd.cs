@@ -78,6 +78,8 @@ namespace Farm
                 // opened.
                 DataStorage.User.PayRes(DataStorage.Constants.RenameCost.GetDbRes());
 
+                NameClan.text = RenameNameClan.text;
+
                 RefreshUserData();
             };
 

@@ -182,6 +182,7 @@ namespace Game.Tests
                 Player.Program.Type("Canvas/clan_change_flag/rename/input_root/input_name", "Bees");
                 run.Click("Canvas/clan_change_flag/rename/input_root/btn_accept");
                 Assert.Equal(diamonds - 50, Res("diamond"));
+                Assert.Equal("Bees", Label("Canvas/clan_change_flag/rename/name_root/txt_name"));
                 Assert.NotNull(GameObject.Find("Canvas/clan_change_flag/rename/name_root"));
 
                 run.Click("Canvas/clan_change_flag/btn_close");
