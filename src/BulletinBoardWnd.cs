@@ -186,7 +186,12 @@ class BulletinBoardWnd : GuiScreen
                 _reward0Icon.sprite = ResStorage.GetSprite(_reward0.Cfg.Graphics.Icon);
 
                 _reward1Val.text = _reward1.Val.ToString();
-                _reward1Icon.sprite = ResStorage.GetSprite(_reward1.Cfg.Graphics.Icon);
+                _reward1Val.gameObject.SetActive(_reward1.Val > 0);
+                _reward1Icon.gameObject.SetActive(_reward1.Val > 0);
+                if (_reward1.Val > 0)
+                {
+                    _reward1Icon.sprite = ResStorage.GetSprite(_reward1.Cfg.Graphics.Icon);
+                }
             }
         }
         else
