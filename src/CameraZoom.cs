@@ -217,7 +217,7 @@ internal class CameraZoom : ExtMonoBeh
 	/// </summary>
 	public Vector3 Dir()
 	{
-		var ray = _camera.ScreenPointToRay(new Vector2(0.5f, 0.5f));
+		var ray = _camera.ScreenPointToRay(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f));
 		RaycastHit hit;
 		if (_limit.Raycast(ray, out hit, 1000))
 		{
