@@ -127,7 +127,7 @@ namespace CmdNet
             model.To = to.GetModel().PositionIndex;
             model.Delay = delay;
             model.Duration = duration;
-            // The river flag is not copied into the model, so the peer never receives it.
+            model.River = river;
             _uNetGameComponent.SendDropTo(model);
         }
 
