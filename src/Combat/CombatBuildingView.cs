@@ -28,9 +28,9 @@ namespace Combat
                 {
                     continue;
                 }
-                // The anchor is picked by list index, so the chest list must not have more entries
-                // than ChestPosition slots.
-                CombatChest cc = Instantiate(_combatBuilding.PtrCombatChest, _combatBuilding.ChestPosition[index]);
+                // The anchor is picked by the chest's own slot, so the slot must be a valid
+                // ChestPosition index.
+                CombatChest cc = Instantiate(_combatBuilding.PtrCombatChest, _combatBuilding.ChestPosition[chest.ChestPosition]);
                 cc.transform.localScale = Vector3.one;
                 cc.transform.localPosition = Vector3.zero;
                 cc.transform.localEulerAngles = Vector3.zero;
