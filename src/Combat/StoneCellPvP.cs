@@ -697,7 +697,7 @@ namespace Combat
         {
             _isDestroy = true;
 
-            if (_destroyDelay > -0.5f) {
+            while (_destroyDelay > -0.5f) {
                 _destroyDelay -= Time.fixedDeltaTime;
                 if (_destroyDelay < 0.0f) {
                     _destroyDelay = -1.0f;
