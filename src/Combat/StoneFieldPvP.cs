@@ -200,6 +200,7 @@ namespace Combat
 				LevelStats.Start();
 			}
 
+			_bot = null;
 			if (theGame.TheGame.GetComponent<UNetComponent>().IsBotGame())
 			{
 				_bot = M3HelperPvP.SelectBot(level);
@@ -1145,17 +1146,18 @@ namespace Combat
 					{
 						for (int i = 0; i < _pool.Count; i++)
 						{
-							if (_pool[(idx + i) % _pool.Count].Color > 0 && _pool[(idx + i) % _pool.Count].IsChain && _pool[(idx + i) % _pool.Count].IsIce)
+							if (_pool[(idx + i) % _pool.Count].Color > 0 && !_pool[(idx + i) % _pool.Count].IsChain && !_pool[(idx + i) % _pool.Count].IsIce)
 							{
 								idx = (idx + i) % _pool.Count;
 								break;
 							}
 						}
-						if (_pool[idx].Color == 0)
+						if (_pool[idx].Color == 0 || _pool[idx].IsChain || _pool[idx].IsIce)
 						{
 							_selBoost = null;
 							return false;
 						}
+						break;
 					}
 					idx = Helper.SyncRand(0, _pool.Count);
 				}
