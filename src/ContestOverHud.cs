@@ -98,16 +98,17 @@ class ContestOverHud : ExtMonoBeh
                 _time.text = (_dbSeason.finishTime - Helper.TimeStamp).GetReadableDeltaTime();
             }
             
-            // The ending season is dropped after its last update, and the lookup below runs again
-            // next frame.
+            // The ending season is dropped and the badge hidden after its last update; the lookup
+            // below skips ended seasons.
             if (_dbSeason.finishTime < Helper.TimeStamp)
             {
                 _dbSeason = null;
+                Visible = false;
             }
         }
         else if (DataStorage.Seasons != null && DataStorage.User != null)
         {
-            _dbSeason = DataStorage.Seasons.seasons.FirstOrDefault(x => x.season == _currentSeasons);
+            _dbSeason = DataStorage.Seasons.seasons.FirstOrDefault(x => x.season == _currentSeasons && x.finishTime >= Helper.TimeStamp);
         }
     }
 }
