@@ -257,6 +257,7 @@ public class DebugDrawChunks : MonoBehaviour
         }
 
         _chunkInformation.Clear();
+        _indexChunk = -1;
         _chunkVisualInformation.Clear();
 
         var db_path = Application.dataPath + "/Resources/db/chunkInformations.json";
@@ -308,6 +309,7 @@ public class DebugDrawChunks : MonoBehaviour
         {
             var chunkCellInformation = new ChunkCellInformation();
             chunkCellInformation.CellIndexPosition = cell.IndexPosition;
+            chunkCellInformation.CellWorldPosition = cell.WorldPosition;
             chunkCellInformation.PositionDownRight = cell.CornerPosition[0];
             chunkCellInformation.PositionDownLeft = cell.CornerPosition[1];
             chunkCellInformation.PositionUpRight = cell.CornerPosition[2];
