@@ -418,12 +418,18 @@ internal class EditorM3 : GuiScreen
 
         _curLevel = item;
 
-        // Choosing "NEW" makes a 9 by 9 level named after the row count and saves both the level
+        // Choosing "NEW" makes a 9 by 9 level named from the row count and saves both the level
         // and the list at once.
         if (item.LevelName == "NEW")
         {
-            // The name is the pool size, e.g. 13 rows give level "13".
-            item.Setup(_levelsPool.Count.ToString());
+            // The name starts at the pool size, e.g. 13 rows give level "13", and moves up past
+            // names already in use.
+            int newId = _levelsPool.Count;
+            while (LevelExists(newId.ToString()))
+            {
+                newId++;
+            }
+            item.Setup(newId.ToString());
             _levels.GetArray("levels").Add(item.LevelName);
             SetupLevels();
             _level = new utils.JSONClass();
@@ -456,6 +462,20 @@ internal class EditorM3 : GuiScreen
         _curLevel.Select = true;
 
         LoadLevel(item.LevelName);
+    }
+
+    private bool LevelExists(string id)
+    {
+        utils.JSONArray lvlList = _levels.GetArray("levels");
+        for (int i = 0; i < lvlList.Count; i++)
+        {
+            if (lvlList[i].Value == id)
+            {
+                return true;
+            }
+        }
+        return _map.ContainsKey(id)
+            || File.Exists(Application.dataPath + "/Resources/db/levels/" + id + ".json");
     }
 
     private void SaveLevels()
