@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -42,8 +43,8 @@ internal class FadeWnd : GuiScreen
             p = "1;0".Split(';');
         }
 
-        _from = float.Parse(p[0]);
-        _to = float.Parse(p[1]);
+        _from = float.Parse(p[0], CultureInfo.InvariantCulture);
+        _to = float.Parse(p[1], CultureInfo.InvariantCulture);
 
         _duration = ShowParam == 0 ? 1 : ShowParam * 0.001f;
 
