@@ -310,9 +310,8 @@ class FarmGrid : ExtMonoBeh
                 var indx = j + i * width;
                 _busyMap[ indx ].transform.position = GetCellPos( avatar.Pos.X - j, avatar.Pos.Y + i );
                 var testObj = _map.GetObj( avatar.Pos.X - j, avatar.Pos.Y + i );
-                // An empty cell gives null here, and the null-conditional is not used, so GetObj
-                // must return a view for this line not to throw.
-                var haveBusy = ( testObj.Avatar != avatar );
+                // An empty cell gives null here, which counts as not taken by another object.
+                var haveBusy = ( testObj != null && testObj.Avatar != avatar );
                 if( _tutor ) {
                     // In tutor mode a cell counts as busy only when the anchor is not the required
                     // tutor cell; occupancy is ignored.
