@@ -540,6 +540,10 @@ internal class FarmWnd : GuiScreen
 
 	private void FixedUpdate()
 	{
+		if (_garbage == null)
+		{
+			return;
+		}
 		if (FarmContext.MoveObj != null)
 		{
 			// Setup(1.5f) runs only when the node first appears, not on every tick.
@@ -564,6 +568,10 @@ internal class FarmWnd : GuiScreen
 
 	private void Update()
 	{
+		if (_garbage == null)
+		{
+			return;
+		}
 		DbRes res = DataStorage.User.GetRes("diamond");
 		_realVal.text = res.Val.ToString();
 		_level.text = DataStorage.User.Level.ToString();
