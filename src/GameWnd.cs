@@ -655,6 +655,17 @@ internal class GameWnd : GuiScreen
             if (!_editorMode)
             {
                 var level = ResStorage.GetJson("db/levels/" + GameContext.Level);
+                if (_tutorView != null)
+                {
+                    for (var i = 0; i < _tutorView.Nodes.Length; ++i)
+                        _tutorView.Nodes[i].SetActive(false);
+                    _tutorView = null;
+                }
+                _tutorLevel = null;
+                _tutorStep = 0;
+                _tutorTip = null;
+                _tipsTimer = -1;
+                _stones.TipsDisabled = false;
                 LoadLevel(level);
 
                 var lvlName = level.GetKey("id", string.Empty);
