@@ -62,9 +62,8 @@ public class IncDiamond : IncComponent
 
         _fly.Add(created);
         _index++;
-        // _index is never reset, so after a second Add(count) the limit may already be passed and
-        // only the first icon is spawned.
-        if (_index >= _counts.Count)
+        // Spawning ends once every pending chunk has an icon in flight.
+        if (_fly.Count >= _counts.Count)
         {
             _isWork = false;
         }
