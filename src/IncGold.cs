@@ -59,7 +59,7 @@ public class IncGold : IncComponent
 
         _fly.Add(created);
         _index++;
-        if (_index >= _counts.Count)
+        if (_fly.Count >= _counts.Count)
         {
             _isWork = false;
         }
