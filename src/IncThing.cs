@@ -60,8 +60,8 @@ public class IncThing : IncComponent
 
         _fly.Add(created);
         _index++;
-        // Ends spawning after the last chunk; _index carries over between Add calls.
-        if (_index >= _counts.Count)
+        // Spawning ends once every pending chunk has an icon in flight.
+        if (_fly.Count >= _counts.Count)
         {
             _isWork = false;
         }
