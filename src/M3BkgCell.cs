@@ -23,6 +23,9 @@ internal class M3BkgCell : ExtMonoBeh
     {
         _fon.enabled = false;
         IsSpace = false;
+        IsWater = false;
+        IsHoney = false;
+        IsDirth = false;
     }
     private void UpdateSpaceState()
     {
