@@ -110,7 +110,8 @@ public class MapObjView : ExtMonoBeh
         // Setup calls.
         if(null != this._box)
         {
-            DestroyImmediate(this._box);
+            if(null == this._prefabPlants || this._box.gameObject != this._prefabPlants.gameObject)
+                DestroyImmediate(this._box);
             this._box = null;
         }
 
@@ -181,7 +182,8 @@ public class MapObjView : ExtMonoBeh
     {
         if(null != _box)
         {
-            DestroyImmediate(_box);
+            if(null == _prefabPlants || _box.gameObject != _prefabPlants.gameObject)
+                DestroyImmediate(_box);
             _box = null;
         }
 
