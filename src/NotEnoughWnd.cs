@@ -162,9 +162,15 @@ internal class NotEnoughWnd : GuiScreen
 			DbRes user = DataStorage.User.GetRes(price[i].Id);
 			if (user.Val < price[i].Val)
 			{
-				// Any short real-currency item stops at once, returns true, and opens no screen.
+				// Any short real-currency item stops at once, opens the bank, and returns true.
 				if (price[i].IsReal)
 				{
+					Debug.Log("open shop");
+					if (onHide != null)
+					{
+						onHide();
+					}
+					ScreenManager.CurManager.SwitchScreen("bank real");
 					return true;
 				}
 				if (buffer.Length > 0)
