@@ -80,6 +80,7 @@ public class OffersWnd : GuiScreen
 			if (_pool.Count <= i)
 			{
 				GameObject newItem = UnityEngine.Object.Instantiate(_iconSample, _iconsContainer);
+				newItem.SetActive(value: true);
 				newItem.GetComponentsInChildren<Image>().FirstOrDefault((Image x) => x.name == "icon").sprite = ResStorage.GetSprite(DataStorage.Resources[_offer.Resources[i].Id].Graphics.Icon);
 				newItem.GetComponentInChildren<Text>().text = _offer.Resources[i].Val.ToString();
 				_pool.Add(newItem);
