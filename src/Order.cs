@@ -75,7 +75,10 @@ public class WorkUserOrders
         }
 
         if( filters.Count == 0 ) {
-            // Recursion with no level-valid filter for any customer never ends.
+            // With no level-valid filter for any customer, the order is left with no tasks once every customer was tried.
+            if( rndTry > 5 + DataStorage.Customers.Count ) {
+                return userOrder;
+            }
             return GenerateOrder( userOrder, rndTry, rndTry > 5 ? ( customerIdx + 1 ) % DataStorage.Customers.Count : -1 );
         }
 
