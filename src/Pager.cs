@@ -100,7 +100,7 @@ internal class Pager : ExtMonoBeh
 				if (count != _spots.Count)
 					Setup(count);
 				var step = _pageSize / Scroller.content.sizeDelta.y;
-				Highlight((int)(Scroller.normalizedPosition.y / step));
+				Highlight((int)((1f - Scroller.normalizedPosition.y) / step));
 			}
 		}
 	}
