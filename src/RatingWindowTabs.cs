@@ -23,6 +23,10 @@ public class RatingWindowTabs : MonoBehaviour
     public void SetActiveTab(bool active)
     {
         _activeTab = active;
+        if (active)
+        {
+            gameObject.SetActive(true);
+        }
         Visible = active;
     }
 
