@@ -155,7 +155,7 @@ public class RatingWindowsReward : MonoBehaviour
             {
                 continue;
             }
-            _elementToScroll[i].localPosition = new Vector3(_elementToScroll[i].position.x, -pixelsCount, 0);
+            _elementToScroll[i].localPosition = new Vector3(_elementToScroll[i].localPosition.x, -pixelsCount, 0);
             pixelsCount += _elementToScroll[i].sizeDelta.y + _spaceToElement;
         }
 
