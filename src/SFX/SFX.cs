@@ -140,16 +140,18 @@ namespace SFX {
 		}
 
 		/// <summary>
-		/// tempAudioSource is created only together with _musicSource; if _musicSource is assigned
-		/// in the inspector, tempAudioSource stays null at the next line.
+		/// tempAudioSource is created whenever it is missing, whether or not _musicSource is
+		/// assigned in the inspector.
 		/// </summary>
 		public void InitializeAudiosources()
 		{
 			if (_musicSource == null)
 			{
 				_musicSource = gameObject.AddComponent<AudioSource>();
-				tempAudioSource = gameObject.AddComponent<AudioSource>();
 			}
+
+			if (tempAudioSource == null)
+				tempAudioSource = gameObject.AddComponent<AudioSource>();
 
 			if (_sfxSource == null)
 				_sfxSource = gameObject.AddComponent<AudioSource>();
@@ -336,7 +338,8 @@ namespace SFX {
 			else if (data != null) {
 				Debug.Log (">>> Loading clip from resources to play sounds");
 				AudioClip clip = data.LoadClip ();
-				AudioSource.PlayClipAtPoint(clip, t.position, vol);
+				if (clip != null)
+					AudioSource.PlayClipAtPoint(clip, t.position, vol);
 				soundCache.Add (data, clip);
 			} else {
 				Debug.Log ("SOUND MANAGER ERROR : no sound in database");
@@ -360,7 +363,8 @@ namespace SFX {
 
 					// Mute when the user's Sound flag is off.
 					_sfxSource.mute = muteSFXState ? false : true;
-					_sfxSource.loop = data.isLooped;
+					if (!_sfxSource.isPlaying)
+						_sfxSource.loop = data.isLooped;
 					AudioClip clip = data.PlayClip (_sfxSource);
 
 					soundCache.Add (data, clip);
