@@ -77,9 +77,10 @@ public class ScreenManager : ExtMonoBeh
 
     public T GetScreen<T>(string scrName) where T : GuiScreen
     {
+        var searchName = scrName == "x10/farm" ? "farm" : scrName;
         for (var i = 0; i < _screens.Count; i++)
         {
-            if (_screens[i].name == scrName)
+            if (_screens[i].name == searchName)
             {
                 return _screens[i] as T;
             }
