@@ -63,10 +63,10 @@ internal class ShopWnd : GuiScreen
 
     int CompareParams(DbMapObj mapObj0, DbMapObj mapObj1)
     {
-        // Items above the player's level, or whose store limit at that level is 0 or more, sort
+        // Items above the player's level, or whose store limit at that level is already reached, sort
         // after the others.
-        var com0 = (mapObj0.Required.NeedLevel > DataStorage.User.Level || mapObj0.Store.GetLimit(DataStorage.User.Level) >= 0);
-        var com1 = (mapObj1.Required.NeedLevel > DataStorage.User.Level || mapObj1.Store.GetLimit(DataStorage.User.Level) >= 0);
+        var com0 = (mapObj0.Required.NeedLevel > DataStorage.User.Level || mapObj0.Store.GetLimit(DataStorage.User.Level) <= DataStorage.User.CountMapObjects(mapObj0));
+        var com1 = (mapObj1.Required.NeedLevel > DataStorage.User.Level || mapObj1.Store.GetLimit(DataStorage.User.Level) <= DataStorage.User.CountMapObjects(mapObj1));
 
         if (com0 != com1) return com0 ? 1 : -1;
         // Within a group, higher priority comes first, then the lower required level.
