@@ -1145,23 +1145,23 @@ internal class StoneField : ExtMonoBeh {
             int iter = 0;
             int idx = Helper.SyncRand(0, _pool.Count);
             // Pyrotechnics picks a random coloured stone that is not chained or iced. After 10
-            // misses it scans the board, but that scan asks for chain and ice, which the random
-            // test excludes. If the stone found is colourless, the boost is cancelled.
+            // misses it scans the board for such a stone. If none is found, the boost is cancelled.
             while (_pool[idx].Color == 0 || _pool[idx].IsChain || _pool[idx].IsIce) {
                 iter++;
                 if (iter > 10) {
                     for (int i = 0; i < _pool.Count; i++) {
                         if (_pool[(idx + i) % _pool.Count].Color > 0 &&
-                            _pool[(idx + i) % _pool.Count].IsChain &&
-                            _pool[(idx + i) % _pool.Count].IsIce) {
+                            !_pool[(idx + i) % _pool.Count].IsChain &&
+                            !_pool[(idx + i) % _pool.Count].IsIce) {
                             idx = (idx + i) % _pool.Count;
                             break;
                         }
                     }
-                    if (_pool[idx].Color == 0) {
+                    if (_pool[idx].Color == 0 || _pool[idx].IsChain || _pool[idx].IsIce) {
                         _selBoost = null;
                         return false;
                     }
+                    break;
                 }
                 idx = Helper.SyncRand(0, _pool.Count);
             }
