@@ -84,9 +84,8 @@ internal class TutorSave : TutorAction
 
         if (_async == null)
         {
-            // The active scene name is lowered before comparing, so the saved scene name must
-            // match in lower case.
-            if (SceneManager.GetActiveScene().name.ToLowerInvariant() != _pos.Scene)
+            // The active scene name is compared with the saved scene name ignoring case.
+            if (!string.Equals(SceneManager.GetActiveScene().name, _pos.Scene, System.StringComparison.OrdinalIgnoreCase))
             {
                 _curScene = SceneManager.GetActiveScene();
                 _async = SceneManager.LoadSceneAsync(_pos.Scene, LoadSceneMode.Additive);
