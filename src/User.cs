@@ -364,7 +364,7 @@ public class User
         CheckAchievs();
         _workUserOrders.RefreshOrders();
 
-        StorageThing = Things.Find(x => x.Model.Storage != null);
+        StorageThing = Things.Find(x => x.Model != null && x.Model.Storage != null);
 
         _loadingUserData = true;
 
@@ -483,7 +483,7 @@ public class User
         foreach (var avatarObj in Things)
         {
             // Decoration and garbage objects belong to the separate decoration blob.
-            if (avatarObj.Model.Type == MapObjType.Decoration ||
+            if (avatarObj.Model == null || avatarObj.Model.Type == MapObjType.Decoration ||
                 avatarObj.Model.Type == MapObjType.Garbage)
             {
                 continue;
@@ -609,7 +609,7 @@ public class User
         }
 
         // Recomputed here because the storage building may arrive with either blob.
-        StorageThing = Things.Find(x => x.Model.Storage != null);
+        StorageThing = Things.Find(x => x.Model != null && x.Model.Storage != null);
 
         _loadingDecorationData = true;
 
@@ -623,8 +623,8 @@ public class User
 
         foreach (var avatarObj in Things)
         {
-            // The exact complement of the filter in GetUserDataModel.
-            if (avatarObj.Model.Type != MapObjType.Decoration && avatarObj.Model.Type != MapObjType.Garbage)
+            // The complement of the filter in GetUserDataModel; objects without a model are skipped by both.
+            if (avatarObj.Model == null || (avatarObj.Model.Type != MapObjType.Decoration && avatarObj.Model.Type != MapObjType.Garbage))
             {
                 continue;
             }
@@ -722,6 +722,9 @@ public class User
         QuestLines.Clear();
         _workUserOrders.Orders.Clear();
         AnimalBreeding.Clear();
+        Chunks.Clear();
+        Icons.Clear();
+        CombatChests.Clear();
         
         OffersTimers.Clear();
         UsedOffers.Clear();
