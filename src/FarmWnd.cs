@@ -104,7 +104,7 @@ internal class FarmWnd : GuiScreen
 		_goldBarComponent = GetChild<GoldItem>("btn");
 		_gather.OnStartGather = (UnityAction)Delegate.Combine(_gather.OnStartGather, new UnityAction(OnStartGather));
 		_soil.OnStartSeed = (UnityAction<DbResParam>)Delegate.Combine(_soil.OnStartSeed, new UnityAction<DbResParam>(OnStartSeed));
-		BtnComponent child_action = (BtnComponent) GetChild<BtnComponent>("btn_shop");
+		BtnComponent child_action = GetChild<BtnComponent>("btn_shop");
 		// When ValidTouch is set, only a touch whose list contains "btn_shop" may open the shop;
 		// when it is null any click opens it.
 		child_action.OnClickAction = delegate
@@ -123,7 +123,7 @@ internal class FarmWnd : GuiScreen
 				ScreenManager.CurManager.SwitchScreen("shop");
 			}
 		};
-		BtnComponent btnPvP = (BtnComponent)GetChild<BtnComponent>("btn_pvp");
+		BtnComponent btnPvP = GetChild<BtnComponent>("btn_pvp");
 		// Same gating as the shop button, but the camera move runs only when ValidTouch is null.
 		btnPvP.OnClickAction = delegate
 		{
@@ -371,7 +371,7 @@ internal class FarmWnd : GuiScreen
 		}
 		if (original != null)
 		{
-			GameObject obj = (GameObject)UnityEngine.Object.Instantiate(original, gameObject.transform, false);
+			GameObject obj = UnityEngine.Object.Instantiate(original, gameObject.transform, false);
 			// Destroy runs after 4.01 s, past the 2.5 s fade.
 			UnityEngine.Object.Destroy(gameObject, 4.01f);
 		}

@@ -372,7 +372,7 @@ public class MapObjView : ExtMonoBeh
             // instances exist together.
             GameObject.Destroy(this._prefabPlants.gameObject);
         }
-        GameObject instance = GameObject.Instantiate(source) as GameObject;
+        GameObject instance = GameObject.Instantiate(source);
         instance.transform.parent = this.transform;
         instance.transform.localPosition = Vector3.zero;
         instance.transform.localScale = Vector3.one;

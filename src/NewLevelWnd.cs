@@ -104,10 +104,10 @@ internal class NewLevelWnd : GuiScreen
 		{
 			GameObject go = UnityEngine.Object.Instantiate(salutkitPrefab, salutPivot);
 			go.SetActive(value: true);
-			((Transform)go.GetComponent<RectTransform>()).localPosition = Vector3.zero;
+			go.GetComponent<RectTransform>().localPosition = Vector3.zero;
 			go.GetComponent<Animator>().Rebind();
-			((Transform)go.GetComponent<RectTransform>()).localScale = ((Transform)salutkitPrefab.GetComponent<RectTransform>()).localScale;
-			Vector3 sc = ((Transform)go.GetComponent<RectTransform>()).localScale;
+			go.GetComponent<RectTransform>().localScale = salutkitPrefab.GetComponent<RectTransform>().localScale;
+			Vector3 sc = go.GetComponent<RectTransform>().localScale;
 			// Every even-index salute is mirrored on x, so successive bursts alternate direction.
 			if (i % 2 == 0)
 			{

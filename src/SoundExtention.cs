@@ -32,7 +32,7 @@ public static class SoundExtention
 
 	public static void PlaySound(this GameObject go, AudioClip clip, bool isLooped)
 	{
-		AudioSource soundsource = go.GetComponent<AudioSource>() as AudioSource;
+		AudioSource soundsource = go.GetComponent<AudioSource>();
 		if (soundsource == null)
 		{
 			soundsource = go.AddComponent<AudioSource>();
@@ -50,7 +50,7 @@ public static class SoundExtention
 
 	public static void PlaySound(this Transform go, AudioClip clip, bool isLooped)
 	{
-		AudioSource soundsource = go.GetComponent<AudioSource>() as AudioSource;
+		AudioSource soundsource = go.GetComponent<AudioSource>();
 		if (soundsource == null)
 		{
 			soundsource = go.gameObject.AddComponent<AudioSource>();
@@ -65,7 +65,7 @@ public static class SoundExtention
 
 	public static void PlaySound(this GameObject go, string localization, string soundName)
 	{
-		AudioSource source = go.GetComponent<AudioSource>() as AudioSource;
+		AudioSource source = go.GetComponent<AudioSource>();
 		if (source == null)
 		{
 			source = go.AddComponent<AudioSource>();
@@ -79,7 +79,7 @@ public static class SoundExtention
 
 	public static void PlaySound(this Transform go, string localization, string soundName)
 	{
-		AudioSource source = go.GetComponent<AudioSource>() as AudioSource;
+		AudioSource source = go.GetComponent<AudioSource>();
 		if (source == null)
 		{
 			source = go.gameObject.AddComponent<AudioSource>();

@@ -186,7 +186,7 @@ internal class StoneField : ExtMonoBeh {
             _combos.Clear();
         }
         // Only in the game screen, up to 10 full recolours run until a move exists.
-        if (((UnityEngine.Object)ScreenManager.CurManager.CurScreen).name == "game")
+        if (ScreenManager.CurManager.CurScreen.name == "game")
             for (int i = 0; i < 10; i++) {
                 if (HaveMoves())
                     break;
