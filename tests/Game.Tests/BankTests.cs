@@ -5,7 +5,7 @@ using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
-    /// <summary>The bank and the special offers (jobs B1-B3), opened from the farm's top bar.</summary>
+    /// <summary>The bank and the special offers, opened from the farm's top bar.</summary>
     public class BankTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
-    /// <summary>Gardens, speed-ups, crafting, animals and the storage (jobs F2, F3, F4, F5, F11), played by taps.</summary>
+    /// <summary>Gardens, speed-ups, crafting, animals and the storage, played by taps.</summary>
     public class FarmJobTests
     {
         [Fact]

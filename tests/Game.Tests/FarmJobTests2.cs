@@ -10,7 +10,7 @@ using static Game.Tests.GameRun;
 namespace Game.Tests
 {
     /// <summary>
-    /// The farm's garbage, shop, orders and boat, quest givers, land chunks and level-ups (jobs F6-F10, B5): a returning
+    /// The farm's garbage, shop, orders and boat, quest givers, land chunks and level-ups: a returning
     /// user taps the map's objects and the screens' buttons.
     /// </summary>
     public class FarmJobTests2

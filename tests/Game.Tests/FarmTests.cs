@@ -7,7 +7,7 @@ using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
-    /// <summary>The farm scene: map objects from data, the top bar, the camera (job F1).</summary>
+    /// <summary>The farm scene: map objects from data, the top bar, the camera.</summary>
     public class FarmTests
     {
         [Fact]

@@ -9,7 +9,7 @@ using static Game.Tests.GameRun;
 namespace Game.Tests
 {
     /// <summary>
-    /// Match-3 around the levels (M4-M7): boosts used on the board and bought in the boost shop, hearts that come
+    /// Match-3 around the levels: boosts used on the board and bought in the boost shop, hearts that come
     /// back on the clock and are bought, the PvE duel against a bot keeper, the level editor.
     /// </summary>
     public class Match3JobTests

@@ -7,7 +7,7 @@ using static Game.Tests.GameRun;
 namespace Game.Tests
 {
     /// <summary>
-    /// The match-3 rules the levels rest on (M1-M3), through StoneField on small boards of fixed stones: a level of
+    /// The match-3 rules the levels rest on, through StoneField on small boards of fixed stones: a level of
     /// the test's own is loaded on the game screen (GameWnd.LoadLevel, as the quest start loads its level) and the
     /// player's drag swaps the stones. Letters are the colours: B blue, R red, G green, Y yellow, N brown; rows top down.
     /// </summary>

@@ -11,7 +11,7 @@ using static Game.Tests.GameRun;
 namespace Game.Tests
 {
     /// <summary>
-    /// Match-3 quest levels (M1-M3): a returning user at the farm starts the first quest's level (gs1, a fixed seed,
+    /// Match-3 quest levels: a returning user at the farm starts the first quest's level (gs1, a fixed seed,
     /// so every run plays the same board) for a heart, plays it through the board's own input (the mouse of the
     /// engine stand-in), wins it or runs out of moves.
     /// </summary>

@@ -11,7 +11,7 @@ using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
-    /// <summary>Achievements, the player icon, the rating and seasons, the clan (jobs B4, B6, P6, P7, P8).</summary>
+    /// <summary>Achievements, the player icon, the rating and seasons, the clan.</summary>
     public class MetaTests
     {
         /// <summary>The user as the server stand-in keeps it (null while its file is being written).</summary>

@@ -9,7 +9,7 @@ using static Game.Tests.GameRun;
 namespace Game.Tests
 {
     /// <summary>
-    /// PvP against the bot (P1, P3, P4): the chest tiers behind the farm's PvP button, the bot match after a search
+    /// PvP against the bot: the chest tiers behind the farm's PvP button, the bot match after a search
     /// with no opponent, the PvP tutorial match, the result in cups and a chest, and the chest on the combat building.
     /// </summary>
     public class PvpTests

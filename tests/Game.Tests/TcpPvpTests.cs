@@ -22,7 +22,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// P5: the game's TCP components (on TheGame from the first scene) and a second client find each other, accept,
+        /// The game's TCP components (on TheGame from the first scene) and a second client find each other, accept,
         /// get the start model, and a move sent through CombatComponent reaches the other side. TcpNetComponent keeps
         /// its connection in a static, so the second client is a plain Connection with its MatchmakingService.
         /// </summary>

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The farm tutorial of a new game (job B7).</summary>
+    /// <summary>The farm tutorial of a new game.</summary>
     public class TutorialTests
     {
         [Fact]

@@ -12,7 +12,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// P2: two players on this machine find each other through the game server and play a PvP match over UNet. The
+    /// Two players on this machine find each other through the game server and play a PvP match over UNet. The
     /// host is this test's game; the client is the console player in a process of its own, driven through its
     /// standard input (the engine stand-in is one per process).
     /// </summary>
