@@ -13,7 +13,7 @@ namespace Game.Tests
     /// The farm's garbage, shop, orders and boat, quest givers, land chunks and level-ups: a returning
     /// user taps the map's objects and the screens' buttons.
     /// </summary>
-    public class FarmJobTests2
+    public class FarmTradeAndProgressTests
     {
         [Fact]
         public void GarbageIsClearedWithItsToolOrWithTheToolBoughtForDiamonds()
