@@ -11,7 +11,7 @@ using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
-    /// <summary>Achievements, the player icon, the rating and seasons, the clan (jobs B4, B6, P6, P7, P8).</summary>
+    /// <summary>Achievements, the player icon, the rating and seasons, the clan.</summary>
     public class MetaTests
     {
         /// <summary>The user as the server stand-in keeps it (null while its file is being written).</summary>
@@ -182,6 +182,7 @@ namespace Game.Tests
                 Player.Program.Type("Canvas/clan_change_flag/rename/input_root/input_name", "Bees");
                 run.Click("Canvas/clan_change_flag/rename/input_root/btn_accept");
                 Assert.Equal(diamonds - 50, Res("diamond"));
+                Assert.Equal("Bees", Label("Canvas/clan_change_flag/rename/name_root/txt_name"));
                 Assert.NotNull(GameObject.Find("Canvas/clan_change_flag/rename/name_root"));
 
                 run.Click("Canvas/clan_change_flag/btn_close");
