@@ -11,7 +11,6 @@ public class IncDiamond : IncComponent
     private Vector3 _position;
     private Vector2 _size;
     private Sprite _spriteIcon;
-    private int _index;
     private float _timeInterval;
     private List<int> _counts = new List<int>();
     private float _timeIntervalMax = 0.2f;
@@ -61,7 +60,6 @@ public class IncDiamond : IncComponent
             });
 
         _fly.Add(created);
-        _index++;
         // Spawning ends once every pending chunk has an icon in flight.
         if (_fly.Count >= _counts.Count)
         {

@@ -10,7 +10,6 @@ public class IncGold : IncComponent
     private Vector3 _position;
     private Vector2 _size;
     private Sprite _spriteIcon;
-    private int _index;
     private float _timeInterval;
     private List<int> _counts = new List<int>();
     private float _timeIntervalMax = 0.2f;
@@ -58,7 +57,6 @@ public class IncGold : IncComponent
             });
 
         _fly.Add(created);
-        _index++;
         if (_fly.Count >= _counts.Count)
         {
             _isWork = false;

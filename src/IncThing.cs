@@ -12,7 +12,6 @@ public class IncThing : IncComponent
     private Vector2 _size;
     private DbRes _dbRes;
     private Sprite _spriteIcon;
-    private int _index;
     private float _timeInterval;
     private List<int> _counts = new List<int>();
     private float _timeIntervalMax = 0.2f;
@@ -59,7 +58,6 @@ public class IncThing : IncComponent
             });
 
         _fly.Add(created);
-        _index++;
         // Spawning ends once every pending chunk has an icon in flight.
         if (_fly.Count >= _counts.Count)
         {
