@@ -560,7 +560,8 @@ public class User
 
     /// <summary>
     /// Appends the decoration objects to Things without clearing it. An empty string returns -1 and
-    /// leaves the loaded flag unset. A blob with no objects starts a new game.
+    /// leaves the loaded flag unset. A blob with no objects starts a new game only when the profile
+    /// brought no objects either; a farm with every decoration and garbage gone saves an empty list.
     /// </summary>
     public long SetDecorationModel(string model)
     {
@@ -571,7 +572,7 @@ public class User
 
         var decorationData = UserDecorationModel.Get(model);
 
-        if (decorationData.AvatarModels.Count <= 0)
+        if (decorationData.AvatarModels.Count <= 0 && Things.Count <= 0)
         {
             NewGame();
 

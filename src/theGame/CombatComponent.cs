@@ -101,6 +101,7 @@ namespace theGame
       model.To = to.GetModel().PositionIndex;
       model.Delay = delay;
       model.Duration = duration;
+      model.River = river;
       _combatService.SendDropTo(model);
     }
 

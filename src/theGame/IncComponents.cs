@@ -26,8 +26,8 @@ namespace theGame
 
         public bool IsWork()
         {
-            // True only with two or more registered components; a single one does not count.
-            return _components.Count > 1;
+            // True while any component is registered.
+            return _components.Count > 0;
         }
 
         public void AddComponent(IncComponent component)

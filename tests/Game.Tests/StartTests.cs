@@ -57,6 +57,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFarmWithNoDecorationOrGarbageLeftKeepsItsProfileOnTheNextLoad()
+        {
+            string dir;
+            int gold;
+            using (GameRun first = new GameRun())
+            {
+                Assert.True(first.SignIn());
+                // As selling every decoration and clearing every garbage pile leave it.
+                DataStorage.User.Things.RemoveAll(t => t.Model.Type == MapObjType.Decoration || t.Model.Type == MapObjType.Garbage);
+                DataStorage.User.GainReward("gold", 7);
+                gold = DataStorage.User.GetRes("gold").Val;
+                DataStorage.User.SaveGame(true);
+                dir = first.Dir;
+            }
+            using (GameRun second = new GameRun(dir))
+            {
+                Assert.True(second.SignIn());
+                Assert.Equal(gold, DataStorage.User.GetRes("gold").Val);
+            }
+        }
+
+        [Fact]
         public void LosingTheServerAtSignInShowsTheLostConnectionDialog()
         {
             using (GameRun run = new GameRun())

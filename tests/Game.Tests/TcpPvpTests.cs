@@ -75,6 +75,14 @@ namespace Game.Tests
                     Assert.True(wait(() => rivalInbox.Messages.Count == 1));
                     Assert.Equal(15, rivalInbox.Messages[0].Key);
                     Assert.Equal((int)UNetRole.Client, ProtoHelper.ProtoDeserialize<pSwitchMoveModel>(rivalInbox.Messages[0].Value).Next);
+
+                    // A river drop keeps its flag on the way to the other side.
+                    UnityEngine.GameObject cellObject = new UnityEngine.GameObject("cell");
+                    new UnityEngine.GameObject("stone").AddComponent<UnityEngine.UI.Image>().transform.SetParent(cellObject.transform);
+                    Combat.StoneCellPvP cell = cellObject.AddComponent<Combat.StoneCellPvP>();
+                    combat.ActionDropTo(cell, cell, 0f, 0.2f, true);
+                    Assert.True(wait(() => rivalInbox.Messages.Count == 2));
+                    Assert.True(ProtoHelper.ProtoDeserialize<pDropToStoneModel>(rivalInbox.Messages[1].Value).River);
                 }
             }
             finally
